@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Versioning;
+
+using Emgu.CV;
+using Emgu.CV.Structure;
+
+using GALMEZA.Vision.Core.ImageProcessing;
+using GALMEZA.Vision.Core.Interfaces;
+using GALMEZA.Vision.Core.Models;
+using GALMEZA.Vision.Models;
+
+namespace GALMEZA.Vision.ImageProcessing.Process
+{
+    [SupportedOSPlatform("Windows")]
+    public class WatershedBlobCountProcessor : BlobCountProcessorBase<WatershedBlobDetectionParameters>
+    {
+        public WatershedBlobCountProcessor(IProcessModel processModel) : base(processModel) { }
+
+        public override Image<Bgr, byte> LocateBlobs(Image<Bgr, byte> source, WatershedBlobDetectionParameters parameters, out List<VisionObject> detectedBlobs)
+        {
+            if (source is null)
+            {
+                throw new ArgumentNullException(nameof(source));
+            }
+
+            if (parameters is null)
+            {
+                throw new ArgumentNullException(nameof(parameters));
+            }
+
+            int _KernelSize = parameters.KernelSize;
+            bool _Binarize = parameters.Binarize;
+            bool _InvertValues = parameters.InvertValues;
+            int _PreProcessIterations = parameters.PreprocessIterations;
+
+            return GALMEZAImaging.Watershed(source,
+                                         out detectedBlobs,
+                                         _KernelSize,
+                                         _Binarize,
+                                         _InvertValues,
+                                         _PreProcessIterations);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace GALMEZA.Vision.Interfaces
+{
+    public delegate void ItemUpdatedEvent();
+}

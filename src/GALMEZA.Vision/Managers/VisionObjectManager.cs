@@ -90,6 +90,23 @@ public class VisionObjectManager : IVisionObjectManager
     }
 
     /// <summary>
+    ///     Adds or replaces the objects of a step, registered as passed.
+    /// </summary>
+    public void AddOrReplace(uint stepId, IEnumerable<VisionObject> objects)
+    {
+        _objects.AddOrReplace((int)stepId, new VisionObjectLinkableData(true, objects));
+        EvUpdated?.Invoke((int)stepId);
+    }
+
+    /// <summary>
+    ///     Gets the objects of a step, or null when the step has none registered.
+    /// </summary>
+    public IReadOnlyList<VisionObject> GetValue(uint stepId)
+    {
+        return Contains((int)stepId) ? GetRegisteredObjects((int)stepId) : null;
+    }
+
+    /// <summary>
     ///     Verify if manager contains any object associated with a given step.
     /// </summary>
     /// <param name="stepId"> Id of the step that is associated with. </param>

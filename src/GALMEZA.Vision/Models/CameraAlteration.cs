@@ -4,5 +4,5 @@ using System.Drawing;
 namespace GALMEZA.Vision.Models
 {
     // Pairs a camera with a bitmap.
-    public record CameraMergeInput(Camera Camera, Bitmap Bitmap);
+    public record CameraMergeInput(DB.Camera Camera, Bitmap Bitmap);
 }

@@ -1,0 +1,6 @@
+namespace GALMEZA.Vision.Core.Interfaces
+{
+    public interface IProcessParameters : IVisionProcessParameters
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace GALMEZA.Vision.Models
+{
+    public enum JudgementType
+    {
+        Unknown,
+        Range,
+        String,
+        Color,
+        FiducialAngled,
+        MultipleProcess
+    }
+}

@@ -1,6 +1,5 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
-using GALMEZA.CommonModels.Geometry;
 using GALMEZA.Mathematics;
 using GALMEZA.Mathematics.Interfaces;
 using System;

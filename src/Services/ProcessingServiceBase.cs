@@ -322,13 +322,13 @@ namespace GALMEZA.Vision.Services
             if (runMode == ProcessingServiceRunMode.Learning)
             {
                 var preprocessModel = new PreprocessModel(vstepToRun, bitmapSet, DataOutsideRoiCondition.Keep, explParams);
-                var resultImage = applyPreprocessing ? (await ImagePreProcessing.PreProcessImageAsync<Emgu.CV.Structure.Bgr, byte>(preprocessModel, this.PreprocessorServiceContainer)).ToBitmap() : new Bitmap(bitmapSet.GetBitmap(processableImageType));
+                var resultImage = applyPreprocessing ? (await ImageProcessing.ImagePreProcessing.PreProcessImageAsync<Emgu.CV.Structure.Bgr, byte>(preprocessModel, this.PreprocessorServiceContainer)).ToBitmap() : new Bitmap(bitmapSet.GetBitmap(processableImageType));
                 processSw.Stop();
                 return ProcessingResult.GenerateBitmapResult(resultImage, processSw.Elapsed.TotalMilliseconds);
             }
 
             using var model = new ProcessModel(vstepToRun, bitmapSet, cropMode, explParams);
-            var result = await ImageProcessing.ProcessImageAsync(model, this.PreprocessorServiceContainer, vObjManager);
+            var result = await ImageProcessing.ImageProcessingRunner.ProcessImageAsync(model, this.PreprocessorServiceContainer, vObjManager);
             processSw.Stop();
             if (result is null)
             {
@@ -419,13 +419,13 @@ namespace GALMEZA.Vision.Services
             if (runMode == ProcessingServiceRunMode.Learning)
             {
                 var preprocessModel = new PreprocessModel(vstepToRun, bitmapSet, DataOutsideRoiCondition.Keep, explParams);
-                var resultImage = applyPreprocessing ? ImagePreProcessing.PreProcessImage<Emgu.CV.Structure.Bgr, byte>(preprocessModel, this.PreprocessorServiceContainer).ToBitmap() : new Bitmap(bitmapSet.GetBitmap(processableImageType));
+                var resultImage = applyPreprocessing ? ImageProcessing.ImagePreProcessing.PreProcessImage<Emgu.CV.Structure.Bgr, byte>(preprocessModel, this.PreprocessorServiceContainer).ToBitmap() : new Bitmap(bitmapSet.GetBitmap(processableImageType));
                 processSw.Stop();
                 return ProcessingResult.GenerateBitmapResult(resultImage, processSw.Elapsed.TotalMilliseconds);
             }
 
             using var model = new ProcessModel(vstepToRun, bitmapSet, cropMode, explParams);
-            var result = ImageProcessing.ProcessImage(model, this.PreprocessorServiceContainer, vObjManager);
+            var result = ImageProcessing.ImageProcessingRunner.ProcessImage(model, this.PreprocessorServiceContainer, vObjManager);
             processSw.Stop();
             if (result is null)
             {

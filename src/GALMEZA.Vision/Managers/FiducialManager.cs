@@ -166,7 +166,7 @@ public class FiducialManager
             parameters
         );
 
-        return ImageProcessing.ProcessImage(processModel);
+        return ImageProcessing.ImageProcessingRunner.ProcessImage(processModel);
     }
 
 
@@ -190,7 +190,7 @@ public class FiducialManager
             parameters
         );
 
-        return await ImageProcessing.ProcessImageAsync(processModel);
+        return await ImageProcessing.ImageProcessingRunner.ProcessImageAsync(processModel);
     }
 
 

@@ -1,0 +1,26 @@
+using System.Drawing;
+using GALMEZA.Vision.Core.Interfaces;
+
+namespace GALMEZA.Vision.Models
+{
+    /// <summary>
+    /// The outcome of running a step: a process result and its image, or only an image (learning mode), and the time it took in ms.
+    /// </summary>
+    public class ProcessingResult
+    {
+        public Bitmap Bitmap { get; }
+        public IProcessResult ProcessResult { get; }
+        public double? TimeElapsed { get; }
+
+        private ProcessingResult(Bitmap bitmap, IProcessResult processResult, double? timeElapsed)
+        {
+            Bitmap = bitmap;
+            ProcessResult = processResult;
+            TimeElapsed = timeElapsed;
+        }
+
+        public static ProcessingResult GenerateBitmapResult(Bitmap bitmap, double? timeElapsed = null) => new(bitmap, null, timeElapsed);
+
+        public static ProcessingResult GenerateFullProcessResult(IProcessResult processResult, double timeElapsed) => new(processResult.Bitmap, processResult, timeElapsed);
+    }
+}

@@ -15,7 +15,8 @@ namespace GALMEZA.Vision.DB
             [ProcessType.AutoFocus] = (Shapes(ShapeType.Rectangle), Parameters()),
             [ProcessType.Fiducial] = (Shapes(ShapeType.Rectangle), Parameters()),
             [ProcessType.TemplateMatch] = (Shapes(ShapeType.DualRectangle), Parameters(("Percentage", "80", false), ("MatchType", "CcoeffNormed", false))),
-            [ProcessType.FiducialIdentification] = (Shapes(ShapeType.DualRectangle), Parameters(("Percentage", "80", false), ("MatchType", "CcoeffNormed", false), ("CompensateAngle", "false", false)))
+            [ProcessType.FiducialIdentification] = (Shapes(ShapeType.DualRectangle), Parameters(("Percentage", "80", false), ("MatchType", "CcoeffNormed", false), ("CompensateAngle", "false", false))),
+            [ProcessType.ContourBlobCount] = (Shapes(ShapeType.Rectangle, ShapeType.None, ShapeType.Point), BlobCount())
         };
 
         public static IEnumerable<ProcessType> ProcessTypes => Methods.Keys;
@@ -35,6 +36,9 @@ namespace GALMEZA.Vision.DB
         /// <summary>The default value of a parameter of the type, or null when the type has no parameter of that name.</summary>
         public static string GetDefaultValue(ProcessType type, string parameterName)
             => Methods.TryGetValue(type, out var method) ? method.Parameters.FirstOrDefault(p => p.Name == parameterName).Default : null;
+
+        private static (string, string, bool)[] BlobCount(params (string, string, bool)[] parameters)
+            => Parameters(("ExpectedMin", "1", true), ("ExpectedMax", "1", true), ("ShowIndices", "false", false), ("SweepDirection", "TopToBottom", false)).Concat(parameters).ToArray();
 
         private static ShapeType[] Shapes(params ShapeType[] shapes) => shapes;
 

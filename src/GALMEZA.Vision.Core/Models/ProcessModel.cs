@@ -8,7 +8,8 @@ namespace GALMEZA.Vision.Core.Models
     /// </summary>
     public class ProcessModel : PreprocessModel, IProcessModel
     {
-        public ProcessType ProcessType => VstepReference.Process.ProcessMethod.Type;
+        /// <summary>A fiducial step is a fiducial identification; any other step runs its process's method.</summary>
+        public ProcessType ProcessType => VstepReference.IsFiducial ? ProcessType.FiducialIdentification : VstepReference.Process.ProcessMethod.Type;
 
         public ProcessModel(Vstep vstep, ProcessBitmapSet bitmapSet, DataOutsideRoiCondition roiCondition, ExplicitProcessParameters parameters)
             : base(vstep, bitmapSet, roiCondition, parameters)

@@ -75,7 +75,7 @@ namespace GALMEZA.Vision.Utilities
 				context.CreateCoordinate(coordinate, searchZone, null);
 			}
 		}
-		public static bool IsDualSearchZoneProcess(ProcessType type)
+		public static bool IsDualSearchZoneProcess(this ProcessType type)
 		{
 			return type == ProcessType.ReferenceMatch ||
 					type == ProcessType.ReferenceMatch2;

@@ -1,0 +1,11 @@
+namespace GALMEZA.Vision.Core.Models
+{
+    public enum AdvancedMorphoOperation
+    {
+        RejectBlobsOnImageBorder,
+        RemoveSmallObjects,
+        RemoveBigObjects,
+        FillContours,
+        ConvexHull
+    }
+}

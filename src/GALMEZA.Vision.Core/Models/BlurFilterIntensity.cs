@@ -1,0 +1,9 @@
+namespace GALMEZA.Vision.Core.Models
+{
+    public enum BlurFilterIntensity
+    {
+        Gaussian,
+        NormalizedBox,
+        Median
+    }
+}

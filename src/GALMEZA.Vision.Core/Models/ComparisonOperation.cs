@@ -1,0 +1,11 @@
+namespace GALMEZA.Vision.Core.Models
+{
+    public enum ComparisonOperation
+    {
+        ValueLess,
+        ValueLessOrEqual,
+        ValueEqual,
+        ValueGreaterOrEqual,
+        ValueGreater
+    }
+}

@@ -1,0 +1,11 @@
+namespace GALMEZA.Vision.Core.Models
+{
+    public enum EdgeDetectionOperation
+    {
+        DetectHorizontalLines,
+        DetectVerticalLines,
+        DetectEdgesSobel,
+        DetectEdgesLaplacian,
+        DetectEdgesCanny
+    }
+}

@@ -1,0 +1,14 @@
+namespace GALMEZA.Vision.Core.Models
+{
+    public enum MorphologicalOperations
+    {
+        Dilation,
+        Erosion,
+        RemoveWhiteNoise,
+        RemoveBlackNoise,
+        MorphologicalGradient,
+        MorphologicalHitOrMiss,
+        MorphologicalTopHat,
+        MorphologicalBlackHat
+    }
+}

@@ -28,14 +28,14 @@ namespace GALMEZA.Vision.ImageProcessing
     [SupportedOSPlatform("Windows")]
     public static class ImagePreProcessing
     {
-        public static async Task<Image<TColor, TDepth>> PreProcessImageAsync<TColor, TDepth>(IPreprocessModel preprocessModel)
+        public static async Task<Image<TColor, TDepth>> PreProcessImageAsync<TColor, TDepth>(IPreprocessModel preprocessModel, IImagePreprocessorServiceContainer serviceContainer = null)
             where TColor : struct, IColor
             where TDepth : new()
         {
             return await Task.Run(() => PreProcessImage<TColor, TDepth>(preprocessModel));
         }
 
-        public static Image<TColor, TDepth> PreProcessImage<TColor, TDepth>(IPreprocessModel optionsModel)
+        public static Image<TColor, TDepth> PreProcessImage<TColor, TDepth>(IPreprocessModel optionsModel, IImagePreprocessorServiceContainer serviceContainer = null)
             where TColor : struct, IColor
             where TDepth : new()
         {

@@ -86,7 +86,7 @@ public static class VisionObjectUtilities
                 collection = orderableVObjs.OrderBy(v => v.Left);
                 break;
             case BlobCountSweepMode.RightToLeft:
-                collection = orderableVObjs.OrderBy(v => v.Left);
+                collection = orderableVObjs.OrderByDescending(v => v.Right);
                 break;
             default:
                 throw new InvalidOperationException($"Direction '{mode}' is not valid.");

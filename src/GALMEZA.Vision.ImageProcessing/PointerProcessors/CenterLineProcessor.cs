@@ -40,13 +40,8 @@ namespace GALMEZA.Vision.ImageProcessing
         /// <inheritdoc/>
         public override string LineName => PointerLineName;
 
-        /// <summary>
-        /// Initializes a new instance of <see cref="CenterLineProcessor"/> class.
-        /// </summary>
-        /// <param name="processModel"><see cref="IProcessModel"/> source.</param>
-        /// <param name="vObjectManager"><see cref="VisionObjectManager"/> source.</param>
-        public CenterLineProcessor(IProcessModel processModel, VisionObjectManager vObjectManager)
-            : base(processModel, vObjectManager) { }
+        /// <inheritdoc/>
+        public override bool IsObjectManagerRequired => false;
 
         /// <inheritdoc/>
         protected override IProcessResult GetProcessResult()
@@ -55,7 +50,7 @@ namespace GALMEZA.Vision.ImageProcessing
         }
 
         /// <inheritdoc/>
-        protected override IProcessResult GetErrorProcessResult(Exception ex)
+        protected override IProcessResult GetErrorProcessResult(Exception ex, Image<Bgr, byte> explicitImage = null, IEnumerable<VisionObject> explicitObjects = null)
         {
             return ProcessLineResult.CreateInvalidLineResult(Source, ex.Message);
         }
@@ -70,7 +65,7 @@ namespace GALMEZA.Vision.ImageProcessing
             }
 
             Image<Bgr, byte> pointerRoiImg = GetCannyImage(
-                  GetRoiOffsetedPreprocessedImage(processModel, pointerRoi, null),
+                  GetRoiOffsetedPreprocessedImage<Bgr, byte>(processModel, pointerRoi, null),
                   parameters);
 
             Image<Bgr, byte> resultingImage = GetCenterLine(parameters, pointerRoi, pointerRoiImg, out LineSegment2D pointerLineFound,

@@ -82,18 +82,20 @@ namespace GALMEZA.Vision.ImageProcessing
         public MisalignmentAngleResults Results { get; private set; }
 
         /// <inheritdoc/>
-        public override DataOutsideRoiCondition ProcessRoiCondition { get; }
+        public override DataOutsideRoiCondition ProcessRoiCondition => _processRoiCondition;
+        private DataOutsideRoiCondition _processRoiCondition;
+
+        /// <inheritdoc/>
+        public override bool IsObjectManagerRequired => true;
 
         /// <inheritdoc/>
         public override string LineName => PointerLineFoundName;
 
-        /// <summary>
-        /// Initializes a new instance of <see cref="PointerAngleProcessor"/> class.
-        /// </summary>
-        public PointerAngleProcessor(IProcessModel processModel, VisionObjectManager vObjectManager):
-            base(processModel, vObjectManager)
+        /// <inheritdoc/>
+        public override void Initialize(IProcessModel processModel, IVisionObjectManager vObjectManager)
         {
-            ProcessRoiCondition = Parameters.DisplayLines ?
+            base.Initialize(processModel, vObjectManager);
+            _processRoiCondition = Parameters.DisplayLines ?
                 DataOutsideRoiCondition.Show : ((IPreprocessModel)processModel).Roi.MaskAplication;
         }
 
@@ -152,12 +154,12 @@ namespace GALMEZA.Vision.ImageProcessing
         private Image<Bgr, byte> GetPointerData(IProcessModel processModel, IHoughLinesParameters parameters,
             IRoiDefinition pointerRoi, out LineSegment2D pointerLineFound, out VisionObjectSet pointerLineFoundObj)
         {
-            Image<Bgr, byte> pointerRoiImg = GetRoiOffsetedPreprocessedImage(processModel, pointerRoi, null);
+            Image<Bgr, byte> pointerRoiImg = GetRoiOffsetedPreprocessedImage<Bgr, byte>(processModel, pointerRoi, null);
 
             return GetCenterLine(parameters, pointerRoi, pointerRoiImg, out pointerLineFound, out pointerLineFoundObj);
         }
 
-        private static LineSegment2D GetPreviousResultLine(VisionObjectManager vObjectManager, int vstepId)
+        private static LineSegment2D GetPreviousResultLine(IVisionObjectManager vObjectManager, int vstepId)
         {
             var vObjs = vObjectManager.GetValue((uint)vstepId);
 
@@ -190,7 +192,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 preproc.Add(GenerateMorphologicalPreprocess(MorphologicalOperations.Dilation, 3));
             }
 
-            chapletRoiImg = GetRoiOffsetedPreprocessedImage(processModel, chapletRoi, preproc);
+            chapletRoiImg = GetRoiOffsetedPreprocessedImage<Bgr, byte>(processModel, chapletRoi, preproc);
 
             Point chapletCenter = RetrieveBiggestObject(ref chapletRoiImg).Center;
             GALMEZAImaging.DrawCircle(ref chapletRoiImg, chapletCenter, 3, _chapletCenterColor);

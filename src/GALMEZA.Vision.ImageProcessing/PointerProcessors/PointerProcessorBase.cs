@@ -23,9 +23,6 @@ namespace GALMEZA.Vision.ImageProcessing
     {
         public abstract string LineName { get; }
 
-        protected PointerProcessorBase(IProcessModel processModel, VisionObjectManager vObjectManager)
-            : base(processModel, vObjectManager) { }
-
         protected Image<Bgr, byte> GetCenterLine(IHoughLinesParameters parameters, IRoiDefinition pointerRoi, Image<Bgr, byte> pointerRoiImg,
             out LineSegment2D pointerLine, out VisionObjectSet visionObjectContainer)
         {

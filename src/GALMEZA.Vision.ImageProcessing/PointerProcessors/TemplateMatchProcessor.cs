@@ -16,7 +16,7 @@ namespace GALMEZA.Vision.ImageProcessing
 {
     [System.Runtime.Versioning.SupportedOSPlatform("Windows")]
     public abstract class TemplateMatchProcessorBase<TTemplateMatchParameters, TProcessResultRoi, TColorIn, TDepthIn, TColorOut, TDepthOut>
-        : RoiSeparableImageProcessor<TTemplateMatchParameters, TProcessResultRoi, TColorIn, TDepthIn, TColorOut, TDepthOut>
+        : RoiSeparableImageProcessorBase<TTemplateMatchParameters, TProcessResultRoi, TColorIn, TDepthIn, TColorOut, TDepthOut>
         where TTemplateMatchParameters : ITemplateMatchParameters, IVisionProcessParameters, new()
         where TProcessResultRoi : IProcessResult
         where TColorIn : struct, IColor
@@ -28,14 +28,6 @@ namespace GALMEZA.Vision.ImageProcessing
         /// Rounding decimals for yield result.
         /// </summary>
         public const int RoundingDecimals = 5;
-
-        /// <summary>
-        /// Initializes a new instance of <see cref="TemplateMatchProcessorBase"/> class.
-        /// </summary>
-        public TemplateMatchProcessorBase(IProcessModel processModel, VisionObjectManager vObjectManager)
-            : base(processModel, vObjectManager)
-        {
-        }
 
         /// <summary>
         /// Finds a match between given source and template images.

@@ -15,9 +15,9 @@ namespace GALMEZA.Vision.ImageProcessing.Process
     [SupportedOSPlatform("Windows")]
     public class WatershedBlobCountProcessor : BlobCountProcessorBase<WatershedBlobDetectionParameters>
     {
-        public WatershedBlobCountProcessor(IProcessModel processModel) : base(processModel) { }
+        public override bool IsObjectManagerRequired => false;
 
-        public override Image<Bgr, byte> LocateBlobs(Image<Bgr, byte> source, WatershedBlobDetectionParameters parameters, out List<VisionObject> detectedBlobs)
+        protected override Image<Bgr, byte> LocateBlobs(Image<Bgr, byte> source, WatershedBlobDetectionParameters parameters, out List<VisionObject> detectedBlobs)
         {
             if (source is null)
             {

@@ -32,8 +32,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
         public override bool IsSingleRoiProcess => true;
 
-        public FiducialTemplateMatchProcessor(IProcessModel processModel, VisionObjectManager vObjectManager) 
-            : base (processModel, vObjectManager) { }
+        public override bool IsObjectManagerRequired => false;
 
         protected override ProcessFiducialAngledResult RoiSeparableMethodProcess(IProcessModel processModel, ImageRoiModel<Bgr, byte> sourceModel, FiducialTemplateMatchParameters parameters, ImageRoiModel<Bgr, byte> templateModel, out VisionObjectSets visionObjectSet)
         {

@@ -15,7 +15,7 @@ namespace GALMEZA.Vision.ImageProcessing
     {
         public override bool IsSingleRoiProcess => false;
 
-        public TemplateMatchProcessor(IProcessModel processModel, VisionObjectManager vObjectManager) : base(processModel, vObjectManager) { }
+        public override bool IsObjectManagerRequired => false;
 
         protected override ProcessRangeResult<double> RoiSeparableMethodProcess(IProcessModel processModel, ImageRoiModel<Bgr, byte> sourceModel, TemplateMatchParameters parameters, ImageRoiModel<Bgr, byte> templateModel, out VisionObjectSets visionObjects)
         {

@@ -14,11 +14,11 @@ using System.Text.RegularExpressions;
 namespace GALMEZA.Vision.ImageProcessing
 {
     [SupportedOSPlatform("Windows")]
-    public class TextRecognitionProcessor : RoiSeparableImageProcessor<TextRecognitionParameters, ProcessStringResult, Bgr, byte, Bgr, byte>
+    public class TextRecognitionProcessor : RoiSeparableImageProcessorBase<TextRecognitionParameters, ProcessStringResult, Bgr, byte, Bgr, byte>
     {
         public override bool IsSingleRoiProcess => true;
 
-        public TextRecognitionProcessor(IProcessModel processModel, VisionObjectManager vObjectManager) : base(processModel, vObjectManager) { }
+        public override bool IsObjectManagerRequired => false;
 
         protected override ProcessStringResult RoiSeparableMethodProcess(IProcessModel processModel, ImageRoiModel<Bgr, byte> sourceModel, TextRecognitionParameters parameters, ImageRoiModel<Bgr, byte> templateModel, out VisionObjectSets visionObjects)
         {

@@ -10,7 +10,6 @@ using GALMEZA.Vision.Core.Utilities.ROI;
 using GALMEZA.Vision.DB;
 using GALMEZA.Vision.DB.Interfaces;
 using GALMEZA.Vision.ImageProcessing.Interfaces;
-using GALMEZA.Vision.Interfaces.Managers;
 using GALMEZA.Vision.Models;
 using GALMEZA.Vision.Models.Interfaces;
 using GALMEZA.Vision.Models.ProcessResults;
@@ -72,7 +71,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
             // Prepare the source image.
             Source = processModel.Bitmap.ToImage<TColorIn, TDepthIn>();
-            Source = Math.Abs(angle) < RoiMaskUtilities.MinAllowedRotation ? Source : ImageRotation(Source, angle);
+            Source = Math.Abs(angle) < RoiMaskUtilities.MinAllowedRotation ? Source : GALMEZAImaging.ImageRotation(Source, angle);
 
             // Store prerequisites.
             ProcessModel = processModel;
@@ -108,12 +107,12 @@ namespace GALMEZA.Vision.ImageProcessing
             try
             {
                 processResult = GetProcessResult();
+                FillImageAndObjectsWhenMissing(ref processResult);
             }
             catch (Exception ex)
             {
                 processResult = GetErrorProcessResult(ex);
             }
-            FillImageAndObjectsWhenMissing(ref processResult);
             ApplyDecimalRoundingToObjects(processResult);
             OnFinishedResultProcessing(processResult);
             return processResult;
@@ -272,7 +271,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 processModel = processModel.GetShallowCopy() as IProcessModel;
                 processModel.SetCurrentBitmap(explicitImage.ToBitmap());
             }
-            return ProcessRoiUtilities.GetPreprocessedImage(processModel, roi, roiCondition, extraPreprocesses, offset);
+            return ProcessRoiUtilities.GetPreprocessedImage<TColor, TDepth>(processModel, roi, roiCondition, extraPreprocesses, offset);
         }
         protected static Image<TColor, TDepth> PasteImageResult<TColor, TDepth>(Image<TColor, TDepth> source,
                                                                      IRoiDefinition roi,
@@ -299,6 +298,8 @@ namespace GALMEZA.Vision.ImageProcessing
         {
             return BitmapMergeUtilities.GetResultingImage(source, pasteableModels, condition, offset);
         }
+        protected static IProcessResult GetDefaultProcessResult(bool result, string details = default)
+            => result ? new PassProcessResult { Details = details ?? string.Empty } : new FailProcessResult { Details = details ?? string.Empty };
         protected static bool HasMorphologicalPreprocess(IProcessModel processModel, MorphologicalOperations operation)
         {
             return GetAllPreprocessOfType(processModel, PreprocessType.MorphologicalOperations)
@@ -318,7 +319,7 @@ namespace GALMEZA.Vision.ImageProcessing
             where TColor : struct, IColor
             where TDepth : new()
         {
-            return DetectEdgesCanny(source,
+            return GALMEZAImaging.DetectEdgesCanny(source,
                     edgeDetectionParams.CannyKernelSize,
                     edgeDetectionParams.CannyLowerThreshold,
                     edgeDetectionParams.CannyUpperThreshold);

@@ -21,8 +21,8 @@ namespace GALMEZA.Vision.ImageProcessing
     /// </summary>
     /// <typeparam name="TProcessResultRoi">The type of the <see cref="IProcessResult"/> result for each ROI.</typeparam>
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
-    public abstract class RoiSeparableImageProcessor<TProcessParameters, TProcessResultRoi, TColorIn, TDepthIn, TColorOut, TDepthOut>
-        : ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>
+    public abstract class RoiSeparableImageProcessorBase<TProcessParameters, TProcessResultRoi, TColorIn, TDepthIn, TColorOut, TDepthOut>
+        : ImageProcessorBase<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>
         where TProcessParameters : IVisionProcessParameters, new()
         where TProcessResultRoi : IProcessResult
         where TColorIn : struct, IColor
@@ -44,14 +44,12 @@ namespace GALMEZA.Vision.ImageProcessing
         /// <returns>A <see cref="IProcessResult"/> object representing the output of the execution.</returns>
         protected abstract TProcessResultRoi RoiSeparableMethodProcess(IProcessModel processModel, ImageRoiModel<TColorIn, TDepthIn> inputModel, TProcessParameters parameters, ImageRoiModel<TColorIn, TDepthIn> templateModel, out VisionObjectSets visionObjects);
 
-        public bool IsDualSearchZoneProcess { get; }
+        public bool IsDualSearchZoneProcess { get; private set; }
 
-        /// <summary>
-        /// Constructs an instance of <see cref="RoiSeparableImageProcessor{TProcessParameters, TProcessResultRoi, TColorIn, TDepthIn, TColorOut, TDepthOut}"/> giving it a 
-        /// process model to work with.
-        /// </summary>
-        public RoiSeparableImageProcessor(IProcessModel processModel, VisionObjectManager vObjectManager) : base(processModel, vObjectManager)
+        /// <inheritdoc/>
+        public override void Initialize(IProcessModel processModel, IVisionObjectManager vObjectManager)
         {
+            base.Initialize(processModel, vObjectManager);
             IsDualSearchZoneProcess = processModel.ProcessType.IsDualSearchZoneProcess();
         }
 
@@ -143,7 +141,7 @@ namespace GALMEZA.Vision.ImageProcessing
         /// <returns>The <typeparamref name="TProcessResultRoi"/> process result over the whole image.</returns>
         private TProcessResultRoi RunProcessOnWholeImage(IProcessModel processModel, Image<TColorIn, TDepthIn> sourceImg, TProcessParameters parameters, out VisionObjectSets visionObjects)
         {
-            sourceImg = ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>.PreprocessImageWhenAllowed(processModel, sourceImg);
+            sourceImg = PreprocessImageWhenAllowed(processModel, sourceImg);
 
             var templateRoi = GetTemplateRoiOffsetedPreprocessedImage(processModel, out var _);
 
@@ -182,7 +180,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 roiManager.SetNewRoi(roi, offset);
                 Image<TColorIn, TDepthIn> preparedImage = roiManager.GetRoiOnlyCopy();
 
-                var preprocessedImage = ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>.PreprocessImageWhenAllowed(processModel, preparedImage);
+                var preprocessedImage = PreprocessImageWhenAllowed(processModel, preparedImage);
 
                 var imageModel = new ImageRoiModel<TColorIn, TDepthIn>(roi, preprocessedImage);
 
@@ -231,7 +229,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
                 if (roi == null)
                 {
-                    return ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>.PreprocessImageWhenAllowed(processModel, processModel.Bitmap.ToImage<TColorIn, TDepthIn>());
+                    return PreprocessImageWhenAllowed(processModel, processModel.Bitmap.ToImage<TColorIn, TDepthIn>());
                 }
 
                 var roiDef = ProcessRoiUtilities.GetTemplateRoiDefinition(roi, oldProcessTypeParam) as RectangularRoiDefinition;
@@ -246,7 +244,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 roiManager.SetNewRoi(templateRoi, offsetBeforeTemplate);
 
                 Image<TColorIn, TDepthIn> preprocessedTemplateImg = roiManager.GetRoiOnlyCopy();
-                return ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>.PreprocessImageWhenAllowed(processModel, preprocessedTemplateImg);
+                return PreprocessImageWhenAllowed(processModel, preprocessedTemplateImg);
             }
             finally
             {

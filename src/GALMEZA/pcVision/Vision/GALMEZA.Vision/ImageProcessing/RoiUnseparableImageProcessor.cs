@@ -28,7 +28,7 @@ namespace GALMEZA.Vision.ImageProcessing
     /// </summary>
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
     public abstract class RoiUnseparableImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>
-        : ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>
+        : ImageProcessorBase<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>
         where TProcessParameters : IVisionProcessParameters, new()
         where TColorIn : struct, IColor
         where TDepthIn : new()
@@ -36,7 +36,7 @@ namespace GALMEZA.Vision.ImageProcessing
         where TDepthOut : new()
     {
         /// <inheritdoc/>
-        public RoiUnseparableImageProcessor(IProcessModel processModel, VisionObjectManager vObjectManager) : base(processModel, vObjectManager)
+        public RoiUnseparableImageProcessor()
         {
             ImageRoiModels = new ImageRoiModelCollection<TColorOut, TDepthOut>();
         }
@@ -52,7 +52,7 @@ namespace GALMEZA.Vision.ImageProcessing
         /// </summary>
         protected Image<TColorOut, TDepthOut> GetCurrentImageResult()
         {
-            return ImageProcessor<TProcessParameters, TColorIn, TDepthIn, TColorOut, TDepthOut>.PasteImageResults(Source.Convert<TColorOut, TDepthOut>(), ImageRoiModels, ProcessRoiCondition, ProcessModel.Roi.Offset);
+            return PasteImageResults(Source.Convert<TColorOut, TDepthOut>(), ImageRoiModels, ProcessRoiCondition, ProcessModel.Roi.Offset);
         }
 
         /// <inheritdoc/>
@@ -69,13 +69,9 @@ namespace GALMEZA.Vision.ImageProcessing
     }
 
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
-    public partial class BlobColorProcessor : RoiSeparableImageProcessor<BlobColorParameters, ProcessColorResult, Bgr, byte, Bgr, byte>
+    public partial class BlobColorProcessor : RoiSeparableImageProcessorBase<BlobColorParameters, ProcessColorResult, Bgr, byte, Bgr, byte>
     {
         public override bool IsSingleRoiProcess => true;
-
-        public BlobColorProcessor(IProcessModel processModel, VisionObjectManager vObjectManager) : base(processModel, vObjectManager)
-        {
-        }
     }
 
     /// <summary>
@@ -84,7 +80,7 @@ namespace GALMEZA.Vision.ImageProcessing
     /// <typeparam name="TBlobCountParameters">The <see cref="IBlobDetectionParameters"/> type of the BLOB detector.</typeparam>
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
     public abstract class BlobCountProcessorBase<TBlobCountParameters>
-        : RoiSeparableImageProcessor<TBlobCountParameters, ProcessRangeResult<uint>, Bgr, byte, Bgr, byte>
+        : RoiSeparableImageProcessorBase<TBlobCountParameters, ProcessRangeResult<uint>, Bgr, byte, Bgr, byte>
         where TBlobCountParameters : IBlobDetectionParameters, new()
     {
         protected abstract Image<Bgr, byte> LocateBlobs(Image<Bgr, byte> source, TBlobCountParameters parameters, out List<VisionObject> detectedBlobs);
@@ -92,15 +88,14 @@ namespace GALMEZA.Vision.ImageProcessing
         /// <summary>
         /// Gets the point representing the start of the grid.
         /// </summary>
-        protected Point? ReferencePoint { get; }
+        protected Point? ReferencePoint { get; private set; }
 
         public override bool IsSingleRoiProcess => false;
 
-        /// <summary>
-        /// Constructs a new process providing a <see cref="ProcessModel"/> instance.
-        /// </summary>
-        protected BlobCountProcessorBase(IProcessModel processModel, VisionObjectManager vObjectManager) : base(processModel, vObjectManager)
+        /// <inheritdoc/>
+        public override void Initialize(IProcessModel processModel, IVisionObjectManager vObjectManager)
         {
+            base.Initialize(processModel, vObjectManager);
             ReferencePoint = GetReferencePointIfAny(processModel);
         }
 

@@ -1,0 +1,10 @@
+namespace GALMEZA.Vision.Core.Models
+{
+    public enum FeatureDetectorType
+    {
+        Brisk,
+        ORB,
+        SIFT,
+        AKAZE
+    }
+}

@@ -1,0 +1,27 @@
+using System.Reflection;
+using GALMEZA.Extensions;
+using GALMEZA.Vision.Core.Interfaces;
+using GALMEZA.Vision.DB;
+
+namespace GALMEZA.Vision.Core.Models
+{
+    /// <summary>
+    /// Parameters that load each settable property from the step's process parameter value of the same name,
+    /// else from the catalog default of the step's process type; a property with neither keeps its value.
+    /// </summary>
+    public abstract class VisionProcessParametersBase : IVisionProcessParameters
+    {
+        private static readonly MethodInfo ParseMethod = typeof(ParsingExtensions).GetMethod(nameof(ParsingExtensions.Parse));
+
+        public virtual void LoadFromModel(IProcessModel processModel)
+        {
+            foreach (var property in GetType().GetProperties().Where(p => p.CanWrite))
+            {
+                var value = processModel.VstepReference.ProcessParamValues.FirstOrDefault(v => v.ProcessParameter?.Name == property.Name)?.Value
+                            ?? ProcessVisionDbCatalog.GetDefaultValue(processModel.ProcessType, property.Name);
+                if (value != null)
+                    property.SetValue(this, ParseMethod.MakeGenericMethod(property.PropertyType).Invoke(null, new object[] { value }));
+            }
+        }
+    }
+}

@@ -162,7 +162,7 @@ namespace GALMEZA.Vision.Core.ImageProcessing
         }
 
         /// <summary>Splits touching blobs: the foreground (Otsu when <paramref name="binarize"/>, else the non-zero pixels; inverted when asked)
-        /// opened with a <paramref name="kernelSize"/> square, seeded where the distance to the background passes half its blob's peak, flooded
+        /// opened with a <paramref name="kernelSize"/> square, seeded where the distance to the background passes 70% of its blob's peak, flooded
         /// by OpenCV's watershed on the image. Each seed's region is a blob (Blob_i).</summary>
         public static Image<Bgr, byte> Watershed(Image<Bgr, byte> source, out List<VisionObject> detectedBlobs, int kernelSize, bool binarize, bool invertValues, int preprocessIterations)
         {
@@ -182,7 +182,7 @@ namespace GALMEZA.Vision.Core.ImageProcessing
             for (var i = 0; i < blobOf.Length; i++)
                 peaks[blobOf[i]] = Math.Max(peaks[blobOf[i]], depth[i]);
             using var seeds = new Mat(foreground.Size(), MatType.CV_8UC1);
-            seeds.SetArray(blobOf.Select((b, i) => b > 0 && depth[i] > peaks[b] / 2 ? (byte)255 : (byte)0).ToArray());
+            seeds.SetArray(blobOf.Select((b, i) => b > 0 && depth[i] > 0.7 * peaks[b] ? (byte)255 : (byte)0).ToArray());
 
             // Seeds are labels 1..n-1, the background n, the rest of the foreground 0 (to flood).
             using var markers = new Mat();

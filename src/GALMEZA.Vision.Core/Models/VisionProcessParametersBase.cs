@@ -13,14 +13,17 @@ namespace GALMEZA.Vision.Core.Models
     {
         private static readonly MethodInfo ParseMethod = typeof(ParsingExtensions).GetMethod(nameof(ParsingExtensions.Parse));
 
-        public virtual void LoadFromModel(IProcessModel processModel)
+        public virtual void LoadFromModel(IProcessModel processModel) => Load(this, processModel);
+
+        /// <summary>Loads the settable properties of <paramref name="target"/> as the step's parameters.</summary>
+        public static void Load(object target, IProcessModel processModel)
         {
-            foreach (var property in GetType().GetProperties().Where(p => p.CanWrite))
+            foreach (var property in target.GetType().GetProperties().Where(p => p.CanWrite))
             {
                 var value = processModel.VstepReference.ProcessParamValues.FirstOrDefault(v => v.ProcessParameter?.Name == property.Name)?.Value
                             ?? ProcessVisionDbCatalog.GetDefaultValue(processModel.ProcessType, property.Name);
                 if (value != null)
-                    property.SetValue(this, ParseMethod.MakeGenericMethod(property.PropertyType).Invoke(null, new object[] { value }));
+                    property.SetValue(target, ParseMethod.MakeGenericMethod(property.PropertyType).Invoke(null, new object[] { value }));
             }
         }
     }

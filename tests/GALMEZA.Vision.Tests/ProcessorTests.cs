@@ -65,7 +65,8 @@ namespace GALMEZA.Vision.Tests
             var later = Drawn.Step(ProcessType.BlobInfo, new[] { new RectangularRoiDefinition(new Rectangle(60, 50, 60, 40)) });
             var blob = Drawn.Run(later, Bar(0, 0, 0), Bar(12, 8, 10), offset: result.Offset, rotation: result.Rotation).Objects.Single().BlobInfo;
             Assert.InRange(blob.Rotation, -1.5, 1.5);
-            Assert.InRange(blob.Area, 40 * 14, 46 * 17);
+            Assert.InRange(blob.Center.X, 89, 91);
+            Assert.InRange(blob.Center.Y, 69, 71);
         }
 
         [Fact]

@@ -63,9 +63,11 @@ namespace GALMEZA.Vision.Core.ImageProcessing
             VectorOfPoint corners = null;
             if (matches.Length >= 4)
             {
-                using var homography = Cv2.FindHomography(matches.Select(m => ToPoint2d(templatePoints[m.QueryIdx].Pt)), matches.Select(m => ToPoint2d(sourcePoints[m.TrainIdx].Pt)), HomographyMethods.Ransac, 5);
-                var projected = homography.Empty() ? null : Cv2.PerspectiveTransform(new[] { new Point2d(0, 0), new Point2d(template.Width, 0), new Point2d(template.Width, template.Height), new Point2d(0, template.Height) }, homography)
-                                                                 .Select(p => new CvPoint((int)Math.Round(p.X), (int)Math.Round(p.Y))).ToArray();
+                using var homography = Cv2.FindHomography(matches.Select(m => ToPoint2d(templatePoints[m.QueryIdx].Pt)),
+                                                          matches.Select(m => ToPoint2d(sourcePoints[m.TrainIdx].Pt)), HomographyMethods.Ransac, 5);
+                var templateCorners = new[] { new Point2d(0, 0), new Point2d(template.Width, 0), new Point2d(template.Width, template.Height), new Point2d(0, template.Height) };
+                var projected = homography.Empty() ? null
+                    : Cv2.PerspectiveTransform(templateCorners, homography).Select(p => new CvPoint((int)Math.Round(p.X), (int)Math.Round(p.Y))).ToArray();
                 if (projected != null && Cv2.IsContourConvex(projected))
                 {
                     corners = new VectorOfPoint(projected.Select(p => new Point(p.X, p.Y)));

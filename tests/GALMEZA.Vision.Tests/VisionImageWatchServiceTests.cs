@@ -1,0 +1,50 @@
+using GALMEZA.Vision.Core.Models;
+using GALMEZA.Vision.Services;
+using System.Collections.Concurrent;
+using System.Drawing;
+using Xunit;
+using static GALMEZA.Vision.Tests.VisionData;
+
+namespace GALMEZA.Vision.Tests
+{
+    [Collection("Settings")]
+    public class VisionImageWatchServiceTests
+    {
+        [Fact]
+        public void Job22_WritingTheWatchedCaptureOfAStep_RaisesTheChange_AndASiblingFileDoesNot()
+        {
+            var paths = NewPathService();
+            var process = Process("P");
+            paths.Manager.RegisterNode(process);
+            using var watch = new VisionImageWatchService(paths);
+            var changed = new BlockingCollection<string>();
+            watch.FileChanged += (_, path) => changed.Add(path);
+
+            watch.SetImageToWatch(process.Vsteps[0], ProcessImageType.Capture, 2);
+            var capture = paths.Manager.GetImagePath(process, ProcessImageType.Capture, false, 2);
+            Bmp(Color.Black).Save(Path.Combine(Path.GetDirectoryName(capture), "Sibling.bmp"));
+            Bmp(Color.Black).Save(capture);
+
+            Assert.True(changed.TryTake(out var first, TimeSpan.FromSeconds(5)));
+            Assert.Equal(capture, first);
+        }
+
+        [Fact]
+        public void LiveImagesAndExplicitPaths_AreNotWatched()
+        {
+            var paths = NewPathService();
+            var process = Process("P");
+            paths.Manager.RegisterNode(process);
+            using var watch = new VisionImageWatchService(paths);
+
+            watch.SetImageToWatch(process, ProcessImageType.Live, 1);
+            Assert.Null(watch.VisionImagePath);
+            process.ExplicitCapturePaths.Add(Path.Combine(paths.Manager.GetBaseDirectory(), "explicit.bmp"));
+            watch.SetImageToWatch(process, ProcessImageType.Capture, 1);
+            Assert.Null(watch.VisionImagePath);
+            process.ExplicitReferencePath = process.ExplicitCapturePaths[0];
+            watch.SetImageToWatch(process, ProcessImageType.Reference, 1);
+            Assert.Null(watch.VisionImagePath);
+        }
+    }
+}

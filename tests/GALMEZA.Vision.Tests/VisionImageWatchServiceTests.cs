@@ -1,4 +1,5 @@
 using GALMEZA.Vision.Core.Models;
+using GALMEZA.Vision.DB;
 using GALMEZA.Vision.Services;
 using System.Collections.Concurrent;
 using System.Drawing;
@@ -10,12 +11,18 @@ namespace GALMEZA.Vision.Tests
     [Collection("Settings")]
     public class VisionImageWatchServiceTests
     {
-        [Fact]
-        public void Job22_WritingTheWatchedCaptureOfAStep_RaisesTheChange_AndASiblingFileDoesNot()
+        private static (PathManagerService, Vprocess) RegisteredProcess()
         {
             var paths = NewPathService();
             var process = Process("P");
             paths.Manager.RegisterNode(process);
+            return (paths, process);
+        }
+
+        [Fact]
+        public void Job22_WritingTheWatchedCaptureOfAStep_RaisesTheChange_AndASiblingFileDoesNot()
+        {
+            var (paths, process) = RegisteredProcess();
             using var watch = new VisionImageWatchService(paths);
             var changed = new BlockingCollection<string>();
             watch.FileChanged += (_, path) => changed.Add(path);
@@ -32,9 +39,7 @@ namespace GALMEZA.Vision.Tests
         [Fact]
         public void LiveImagesAndExplicitPaths_AreNotWatched()
         {
-            var paths = NewPathService();
-            var process = Process("P");
-            paths.Manager.RegisterNode(process);
+            var (paths, process) = RegisteredProcess();
             using var watch = new VisionImageWatchService(paths);
 
             watch.SetImageToWatch(process, ProcessImageType.Live, 1);

@@ -1,6 +1,8 @@
 using System.Drawing;
+using System.Text.Json;
 using Emgu.CV;
 using Emgu.CV.Structure;
+using GALMEZA.Settings.Manager;
 using GALMEZA.Vision.Core.ImageProcessing;
 using GALMEZA.Vision.Core.Interfaces;
 using GALMEZA.Vision.Core.Models;
@@ -262,10 +264,13 @@ namespace GALMEZA.Vision.Tests
         }
     }
 
-    /// <summary>OCR reads the tessdata folder of the vision settings, which other tests may replace.</summary>
+    /// <summary>OCR reads the tessdata folder of the vision settings, which other tests replace: these tests put back the shipped ones.</summary>
     [Collection("Settings")]
     public class TextRecognitionTests
     {
+        public TextRecognitionTests()
+            => SettingsManager.Instance.VisionSettings = JsonSerializer.Deserialize<VisionSettings>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, SettingsManager.VisionSettingsFile)));
+
         [Theory]
         [InlineData("GALMEZA 42", false)]
         [InlineData(@"^GALMEZA \d+$", true)]

@@ -85,10 +85,14 @@ namespace GALMEZA.Vision.Core.ImageProcessing
 
         #region Text and lines
 
-        /// <summary>The text that Tesseract reads in the image, with the trained data of the vision settings' tessdata folder.</summary>
+        /// <summary>The text that Tesseract reads in the image, with the trained data of the vision settings' tessdata folder
+        /// (checked first: Tesseract ends the process when it cannot load it).</summary>
         public static string OCR(Image<Bgr, byte> image, OcrEngineMode engineMode, string language)
         {
-            using var tesseract = OCRTesseract.Create(SettingsManager.Instance.VisionSettings.TessdataDirectory, language, null, (int)engineMode);
+            var folder = SettingsManager.Instance.VisionSettings?.TessdataDirectory ?? string.Empty;
+            if (!File.Exists(Path.Combine(folder, language + ".traineddata")))
+                throw new InvalidOperationException($"No trained data for language '{language}' in the tessdata folder '{folder}'.");
+            using var tesseract = OCRTesseract.Create(folder, language, null, (int)engineMode);
             tesseract.Run(image.Mat, out var text, out _, out _, out _);
             return text;
         }

@@ -8,7 +8,8 @@ using Xunit;
 
 namespace GALMEZA.Vision.Tests
 {
-    /// <summary>The rules every processor runs by, and their error paths.</summary>
+    /// <summary>The rules every processor runs by, and their error paths (in the Settings collection: see <see cref="ProcessorTests"/>).</summary>
+    [Collection("Settings")]
     public class ProcessingRulesTests
     {
         [Fact]

@@ -45,7 +45,5 @@ namespace GALMEZA.Vision.Tests
                 new ExplicitProcessParameters(true, offset, rotation, ProcessImageType.Capture));
             return ImageProcessingRunner.ProcessImage(model, null, manager);
         }
-
-        public static Rectangle Whole => new(0, 0, 200, 150);
     }
 }

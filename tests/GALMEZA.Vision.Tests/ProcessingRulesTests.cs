@@ -37,15 +37,14 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
-        public void ObjectsOfTheSameName_GiveAnErrorResult()
+        public void ObjectsOfTheSameName_AreRefused()
         {
             var zones = new[] { 20, 110 }.Select(x => new DualRectangularRoiDefinition(new Rectangle(x, 20, 70, 110), new Rectangle(x + 20, 50, 30, 30)));
             var image = Drawn.Image(m => { Cv2.Circle(m, new(55, 65), 10, Scalar.White, 3); Cv2.Circle(m, new(145, 65), 10, Scalar.White, 3); });
 
-            var result = Assert.IsType<FailProcessResult>(Drawn.Run(Drawn.Step(ProcessType.TemplateMatch, zones), image, image));
+            var error = Assert.Throws<InvalidOperationException>(() => Drawn.Run(Drawn.Step(ProcessType.TemplateMatch, zones), image, image));
 
-            Assert.False(result.Judge());
-            Assert.Contains("More than one object has the name 'Match_zone'", result.Details);
+            Assert.Contains("More than one object has the name 'Match_zone'", error.Message);
         }
     }
 }

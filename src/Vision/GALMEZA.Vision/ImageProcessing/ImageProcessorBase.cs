@@ -10,6 +10,7 @@ using GALMEZA.Vision.Core.Utilities.ROI;
 using GALMEZA.Vision.DB;
 using GALMEZA.Vision.DB.Interfaces;
 using GALMEZA.Vision.ImageProcessing.Interfaces;
+using GALMEZA.Vision.Interfaces.Managers;
 using GALMEZA.Vision.Models;
 using GALMEZA.Vision.Models.Interfaces;
 using GALMEZA.Vision.Models.ProcessResults;
@@ -107,12 +108,12 @@ namespace GALMEZA.Vision.ImageProcessing
             try
             {
                 processResult = GetProcessResult();
-                FillImageAndObjectsWhenMissing(ref processResult);
             }
             catch (Exception ex)
             {
                 processResult = GetErrorProcessResult(ex);
             }
+            FillImageAndObjectsWhenMissing(ref processResult);
             ApplyDecimalRoundingToObjects(processResult);
             OnFinishedResultProcessing(processResult);
             return processResult;

@@ -3,6 +3,7 @@ using System.Runtime.Versioning;
 using GALMEZA.Vision.Core.Interfaces;
 using GALMEZA.Vision.DB;
 using GALMEZA.Vision.ImageProcessing.Interfaces;
+using GALMEZA.Vision.Interfaces.Managers;
 using GALMEZA.Vision.ImageProcessing.Process;
 
 namespace GALMEZA.Vision.ImageProcessing

@@ -33,18 +33,20 @@ namespace Emgu.CV
             }
         }
 
-        public static Bitmap ToBitmap<TColor, TDepth>(this Image<TColor, TDepth> image)
+        public static Bitmap AsBitmap<TColor, TDepth>(this Image<TColor, TDepth> image)
             where TColor : struct, IColor
             where TDepth : new()
+            => image?.ToBitmap();
+
+        /// <summary>A copy of the image as a 24-bit BGR bitmap.</summary>
+        internal static Bitmap CopyToBitmap(Mat bgr)
         {
-            if (image == null) throw new ArgumentNullException(nameof(image));
-            using var bgr = CvType.ConvertTo<Structure.Bgr, byte>(image.Mat, typeof(TColor));
-            var bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb);
-            var data = bitmap.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            var bitmap = new Bitmap(bgr.Width, bgr.Height, PixelFormat.Format24bppRgb);
+            var data = bitmap.LockBits(new Rectangle(0, 0, bgr.Width, bgr.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             try
             {
-                var row = new byte[image.Width * 3];
-                for (var y = 0; y < image.Height; y++)
+                var row = new byte[bgr.Width * 3];
+                for (var y = 0; y < bgr.Height; y++)
                 {
                     Marshal.Copy(bgr.Ptr(y), row, 0, row.Length);
                     Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, row.Length);
@@ -56,10 +58,5 @@ namespace Emgu.CV
             }
             return bitmap;
         }
-
-        public static Bitmap AsBitmap<TColor, TDepth>(this Image<TColor, TDepth> image)
-            where TColor : struct, IColor
-            where TDepth : new()
-            => image?.ToBitmap();
     }
 }

@@ -48,6 +48,13 @@ namespace Emgu.CV
 
         public Image<TColor, TDepth> Clone() => new(Mat.Clone());
 
+        /// <summary>A copy of the pixels as a 24-bit bitmap.</summary>
+        public Bitmap ToBitmap()
+        {
+            using var bgr = CvType.ConvertTo<Structure.Bgr, byte>(Mat, typeof(TColor));
+            return BitmapExtension.CopyToBitmap(bgr);
+        }
+
         /// <summary>Converts colour and depth; values keep their scale, as Emgu does.</summary>
         public Image<TOtherColor, TOtherDepth> Convert<TOtherColor, TOtherDepth>()
             where TOtherColor : struct, IColor

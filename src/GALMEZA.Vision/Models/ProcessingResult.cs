@@ -19,7 +19,8 @@ namespace GALMEZA.Vision.Models
             TimeElapsed = timeElapsed;
         }
 
-        public static ProcessingResult GenerateBitmapResult(Bitmap bitmap, double? timeElapsed = null) => new(bitmap, null, timeElapsed);
+        /// <summary>A result of an image only: a copy of it, which outlives the bitmap set it may come from.</summary>
+        public static ProcessingResult GenerateBitmapResult(Bitmap bitmap, double? timeElapsed = null) => new(bitmap is null ? null : new Bitmap(bitmap), null, timeElapsed);
 
         public static ProcessingResult GenerateFullProcessResult(IProcessResult processResult, double timeElapsed) => new(processResult.Bitmap, processResult, timeElapsed);
     }

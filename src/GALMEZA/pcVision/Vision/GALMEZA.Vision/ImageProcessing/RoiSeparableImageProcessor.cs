@@ -241,7 +241,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 templateRoi = roiDef;
 
                 using ImageRoiManager<TColorIn, TDepthIn> roiManager = new ImageRoiManager<TColorIn, TDepthIn>(processModel.Bitmap, true);
-                roiManager.SetNewRoi(templateRoi, offsetBeforeTemplate);
+                roiManager.SetNewRoi(templateRoi);
 
                 Image<TColorIn, TDepthIn> preprocessedTemplateImg = roiManager.GetRoiOnlyCopy();
                 return PreprocessImageWhenAllowed(processModel, preprocessedTemplateImg);

@@ -33,7 +33,7 @@ Console.WriteLine($"Details: {results.RunDetails}");
 foreach (DataRowView row in results.VObjDataView)
     Console.WriteLine(string.Join(" | ", row.Row.Table.Columns.Cast<DataColumn>().Select(c => $"{c.ColumnName}: {row[c.ColumnName]}")));
 var image = Path.Combine(data, "result.bmp");
-service.LastProcessResult.Bitmap.Save(image);
+service.LastProcessResult.Bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Bmp);
 Console.WriteLine($"Result image: {image}");
 
 // A dark scene with a fiducial mark (two bars) and a logo (a ring with a cross), turned and shifted for a capture.

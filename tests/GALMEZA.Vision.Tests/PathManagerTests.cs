@@ -70,7 +70,7 @@ namespace GALMEZA.Vision.Tests
             var process = Process("P", ProcessType.TemplateMatch);
             manager.RegisterNode(process);
             var explicitCapture = Path.Combine(manager.GetBaseDirectory(), "explicit.bmp");
-            Bmp(Color.Yellow).Save(explicitCapture);
+            SaveBmp(Color.Yellow, explicitCapture);
             process.ExplicitCapturePaths.Add(explicitCapture);
             process.ExplicitReferencePath = Path.Combine(manager.GetBaseDirectory(), "missing.bmp");
 
@@ -138,7 +138,7 @@ namespace GALMEZA.Vision.Tests
             manager.RegisterNode(process, true);
             process.ReferenceBitmap = null;
             process.ExplicitReferencePath = Path.Combine(manager.GetBaseDirectory(), "explicit.bmp");
-            Bmp(Color.Yellow).Save(process.ExplicitReferencePath);
+            SaveBmp(Color.Yellow, process.ExplicitReferencePath);
 
             manager.UpdatePathsOnReference(process);
 

@@ -24,6 +24,13 @@ namespace GALMEZA.Vision.Tests
             return bitmap;
         }
 
+        /// <summary>Writes a small bitmap of the colour as a BMP file (never PNG: libgdiplus's PNG writer is not safe beside other GDI+ work).</summary>
+        public static void SaveBmp(Color color, string path)
+        {
+            using var bitmap = Bmp(color);
+            bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Bmp);
+        }
+
         /// <summary>The ARGB colour of a bitmap (then disposed), or of an image file; null for none.</summary>
         public static int? ColorOf(Bitmap bitmap)
         {

@@ -29,8 +29,8 @@ namespace GALMEZA.Vision.Tests
 
             watch.SetImageToWatch(process.Vsteps[0], ProcessImageType.Capture, 2);
             var capture = paths.Manager.GetImagePath(process, ProcessImageType.Capture, false, 2);
-            Bmp(Color.Black).Save(Path.Combine(Path.GetDirectoryName(capture), "Sibling.bmp"));
-            Bmp(Color.Black).Save(capture);
+            SaveBmp(Color.Black, Path.Combine(Path.GetDirectoryName(capture), "Sibling.bmp"));
+            SaveBmp(Color.Black, capture);
 
             Assert.True(changed.TryTake(out var first, TimeSpan.FromSeconds(5)));
             Assert.Equal(capture, first);

@@ -76,10 +76,6 @@ namespace Emgu.CV
 
         public static int DepthOf(Type depth) =>
             depth == typeof(byte) ? MatType.CV_8U :
-            depth == typeof(sbyte) ? MatType.CV_8S :
-            depth == typeof(ushort) ? MatType.CV_16U :
-            depth == typeof(short) ? MatType.CV_16S :
-            depth == typeof(int) ? MatType.CV_32S :
             depth == typeof(float) ? MatType.CV_32F :
             depth == typeof(double) ? MatType.CV_64F :
             throw new NotSupportedException($"Depth type {depth.Name} is not supported.");
@@ -102,19 +98,10 @@ namespace Emgu.CV
         private static Mat ConvertColor(Mat source, string from, string to)
         {
             if (from == to) return source;
-            if (from != "Bgr" && to != "Bgr" && (from == "Hsv" || to == "Hsv"))
-            {
-                using var bgr = ConvertColor(source, from, "Bgr");
-                return ConvertColor(bgr, "Bgr", to).Clone();
-            }
             var code = (from, to) switch
             {
                 ("Gray", "Bgr") => ColorConversionCodes.GRAY2BGR,
-                ("Gray", "Bgra") => ColorConversionCodes.GRAY2BGRA,
                 ("Bgr", "Gray") => ColorConversionCodes.BGR2GRAY,
-                ("Bgr", "Bgra") => ColorConversionCodes.BGR2BGRA,
-                ("Bgr", "Hsv") => ColorConversionCodes.BGR2HSV,
-                ("Hsv", "Bgr") => ColorConversionCodes.HSV2BGR,
                 ("Bgra", "Gray") => ColorConversionCodes.BGRA2GRAY,
                 ("Bgra", "Bgr") => ColorConversionCodes.BGRA2BGR,
                 _ => throw new NotSupportedException($"Conversion from {from} to {to} is not supported.")

@@ -19,11 +19,6 @@ namespace Emgu.CV.Structure
         public readonly int Dimension => 1;
     }
 
-    public struct Hsv : IColor
-    {
-        public readonly int Dimension => 3;
-    }
-
     /// <summary>A line segment between two integer points.</summary>
     public struct LineSegment2D
     {
@@ -50,7 +45,6 @@ namespace Emgu.CV.Util
         private readonly List<Point> _points;
         public VectorOfPoint(IEnumerable<Point> points) { _points = points.ToList(); }
         public int Size => _points.Count;
-        public Point this[int index] => _points[index];
         public Point[] ToArray() => _points.ToArray();
         public void Dispose() => _points.Clear();
     }
@@ -58,9 +52,9 @@ namespace Emgu.CV.Util
 
 namespace Emgu.CV.CvEnum
 {
-    public enum Inter { Nearest = 0, Linear = 1, Cubic = 2, Area = 3, Lanczos4 = 4 }
+    public enum Inter { Linear = 1 }
 
-    public enum FontFace { HersheySimplex = 0, HersheyPlain = 1, HersheyDuplex = 2, HersheyComplex = 3, HersheyTriplex = 4, HersheyComplexSmall = 5, HersheyScriptSimplex = 6, HersheyScriptComplex = 7 }
+    public enum FontFace { HersheySimplex = 0 }
 
     public enum AdaptiveThresholdType { MeanC = 0, GaussianC = 1 }
 }

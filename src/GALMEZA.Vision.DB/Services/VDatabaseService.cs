@@ -12,10 +12,8 @@ namespace GALMEZA.Vision.DB.Services
         private readonly string _databaseFile;
 
         public DbSet<Vprocess> Vprocesses { get; set; }
-        public DbSet<Vstep> Vsteps { get; set; }
         public DbSet<SearchZone> SearchZones { get; set; }
         public DbSet<Coordinate> Coordinates { get; set; }
-        public DbSet<Preprocess> Preprocesses { get; set; }
         public DbSet<PreprocessMethod> PreprocessMethods { get; set; }
         public DbSet<ProcessMethod> ProcessMethods { get; set; }
         public DbSet<ProcessParamValue> ProcessParamValues { get; set; }

@@ -41,12 +41,13 @@ namespace Emgu.CV
         /// <summary>A copy of the image as a 24-bit BGR bitmap.</summary>
         internal static Bitmap CopyToBitmap(Mat bgr)
         {
-            var bitmap = new Bitmap(bgr.Width, bgr.Height, PixelFormat.Format24bppRgb);
-            var data = bitmap.LockBits(new Rectangle(0, 0, bgr.Width, bgr.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            int width = bgr.Width, height = bgr.Height;
+            var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            var data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             try
             {
-                var row = new byte[bgr.Width * 3];
-                for (var y = 0; y < bgr.Height; y++)
+                var row = new byte[width * 3];
+                for (var y = 0; y < height; y++)
                 {
                     Marshal.Copy(bgr.Ptr(y), row, 0, row.Length);
                     Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, row.Length);

@@ -15,7 +15,7 @@ namespace GALMEZA.Vision.Tests
         private static readonly Color Background = Color.FromArgb(120, 80, 40);
 
         /// <summary>A 40x40 image: dim background, a white square (10..29) and one white noise pixel at (3, 3).</summary>
-        private static Bitmap Drawn()
+        private static Bitmap Sample()
         {
             var bitmap = new Bitmap(40, 40);
             using var graphics = Graphics.FromImage(bitmap);
@@ -27,10 +27,8 @@ namespace GALMEZA.Vision.Tests
 
         private static Vstep Step(IEnumerable<IRoiDefinition> rois, params Preprocess[] preprocesses)
         {
-            var process = new Vprocess { ProcessMethod = ProcessVisionDbCatalog.CreateProcessMethod(ProcessType.TemplateMatch) };
-            process.Preprocesses.AddRange(preprocesses.Select((p, i) => { p.Position = i; return p; }));
-            var step = new Vstep { Process = process, SearchZones = rois.Select((r, i) => new SearchZone { Position = i, ShapeType = r.RoiType, Coordinates = r.ToDbCoordinates().ToList() }).ToList() };
-            process.Vsteps.Add(step);
+            var step = Drawn.Step(ProcessType.TemplateMatch, rois);
+            step.Process.Preprocesses.AddRange(preprocesses.Select((p, i) => { p.Position = i; return p; }));
             return step;
         }
 
@@ -42,7 +40,7 @@ namespace GALMEZA.Vision.Tests
         }
 
         private static ProcessModel Model(Vstep step, DataOutsideRoiCondition condition, int rotation = 0, Bitmap reference = null)
-            => new(step, new ProcessBitmapSet(reference, Drawn()), condition, new ExplicitProcessParameters(true, Point.Empty, rotation, ProcessImageType.Capture));
+            => new(step, new ProcessBitmapSet(reference, Sample()), condition, new ExplicitProcessParameters(true, Point.Empty, rotation, ProcessImageType.Capture));
 
         private static (int B, int G, int R) Px(Image<Bgr, byte> image, int x, int y)
         {

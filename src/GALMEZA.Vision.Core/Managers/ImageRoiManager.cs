@@ -52,9 +52,11 @@ namespace GALMEZA.Vision.Core.Managers
         public Image<TColor, TDepth> GetImageCopy(DataOutsideRoiCondition condition)
         {
             var area = BitmapMergeUtilities.GetRoiArea(Roi, RoiOffset, Image.Size);
-            using var crop = new Image<TColor, TDepth>(Image.Mat[BitmapMergeUtilities.ToRect(area)].Clone());
+            using var part = Image.Mat[BitmapMergeUtilities.ToRect(area)];
+            var crop = new Image<TColor, TDepth>(part.Clone());
             if (condition == DataOutsideRoiCondition.Keep)
-                return crop.Clone();
+                return crop;
+            using var _ = crop;
             var result = new Image<TColor, TDepth>(crop.Size);
             BitmapMergeUtilities.Paste(result, crop, Roi, new Point(-area.X + RoiOffset.X, -area.Y + RoiOffset.Y), condition);
             return result;

@@ -39,10 +39,10 @@ namespace GALMEZA.Vision.Tests
             };
         }
 
-        public static IProcessResult Run(Vstep step, Bitmap reference, Bitmap capture, IVisionObjectManager manager = null, Point offset = default, int rotation = 0)
+        public static IProcessResult Run(Vstep step, Bitmap reference, Bitmap capture, IVisionObjectManager manager = null, Point offset = default, int rotation = 0, bool preprocess = true)
         {
             using var model = new ProcessModel(step, new ProcessBitmapSet(new ProcessBitmapSet(reference, capture)), DataOutsideRoiCondition.Keep,
-                new ExplicitProcessParameters(true, offset, rotation, ProcessImageType.Capture));
+                new ExplicitProcessParameters(preprocess, offset, rotation, ProcessImageType.Capture));
             return ImageProcessingRunner.ProcessImage(model, null, manager);
         }
     }

@@ -163,5 +163,29 @@ namespace GALMEZA.Vision.Tests
             step.Process.ProcessMethod = ProcessVisionDbCatalog.CreateProcessMethod(ProcessType.ContourBlobCount);
             Assert.Null(ProcessRoiUtilities.GetTemplateBitmap<Bgr, byte>(Model(step, DataOutsideRoiCondition.Keep)));
         }
+
+        [Theory]
+        [InlineData(6, 4, 0)]
+        [InlineData(0, 0, 10)]
+        public void TemplateBitmap_OfAMovedPart_IsTheInnerZoneOfThePreprocessedReferenceAtItsOwnPlace(int dx, int dy, int rotation)
+        {
+            var reference = new Bitmap(120, 90);
+            using (var graphics = Graphics.FromImage(reference))
+            {
+                graphics.Clear(Color.Red);
+                graphics.FillEllipse(Brushes.Blue, 45, 35, 20, 15);
+            }
+            var step = Step(new[] { new DualRectangularRoiDefinition(new Rectangle(20, 15, 80, 60), new Rectangle(40, 30, 35, 30)) },
+                Pre(PreprocessType.ExtractPlane, true, ("planeType", "Red")), Pre(PreprocessType.Binarize));
+            ProcessModel At(Point offset, int angle) => new(step, new ProcessBitmapSet(reference, Sample()), DataOutsideRoiCondition.Keep, new ExplicitProcessParameters(true, offset, angle, ProcessImageType.Capture));
+            using var still = At(Point.Empty, 0);
+            using var moved = At(new Point(dx, dy), rotation);
+
+            using var expected = ProcessRoiUtilities.GetTemplateBitmap<Bgr, byte>(still);
+            using var template = ProcessRoiUtilities.GetTemplateBitmap<Bgr, byte>(moved);
+
+            Assert.Equal(0, OpenCvSharp.Cv2.Norm(expected.Mat, template.Mat, OpenCvSharp.NormTypes.L1));
+            Assert.Equal((new Point(dx, dy), rotation), (moved.Roi.Offset, moved.Roi.Rotation));
+        }
     }
 }

@@ -37,14 +37,33 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
-        public void ObjectsOfTheSameName_AreRefused()
+        public void TemplateMatch_OnTwoZones_NamesAndJudgesEachZone()
         {
-            var zones = new[] { 20, 110 }.Select(x => new DualRectangularRoiDefinition(new Rectangle(x, 20, 70, 110), new Rectangle(x + 20, 50, 30, 30)));
-            var image = Drawn.Image(m => { Cv2.Circle(m, new(55, 65), 10, Scalar.White, 3); Cv2.Circle(m, new(145, 65), 10, Scalar.White, 3); });
+            var zones = new[] { 20, 110 }.Select(x => new DualRectangularRoiDefinition(new Rectangle(x, 20, 70, 110), new Rectangle(x + 20, 50, 30, 30))).ToList();
+            static void Mark(Mat m, int x) { Cv2.Circle(m, new(x, 65), 10, Scalar.White, 3); Cv2.Line(m, new(x - 8, 57), new(x + 8, 73), Scalar.White, 2); }
+            var image = Drawn.Image(m => { Mark(m, 55); Mark(m, 145); });
 
-            var error = Assert.Throws<InvalidOperationException>(() => Drawn.Run(Drawn.Step(ProcessType.TemplateMatch, zones), image, image));
+            var both = Assert.IsType<MultipleProcessResult>(Drawn.Run(Drawn.Step(ProcessType.TemplateMatch, zones), image, image));
+            var leftOnly = Drawn.Run(Drawn.Step(ProcessType.TemplateMatch, zones), image, Drawn.Image(m => Mark(m, 55)));
 
-            Assert.Contains("More than one object has the name 'Match_zone'", error.Message);
+            Assert.True(both.Judge(), both.Details);
+            Assert.Equal(new[] { "Match_zone_0", "Match_zone_1" }, both.Objects.Select(o => o.Name).OrderBy(n => n));
+            var table = new Services.VisionResultService();
+            table.Update(both);
+            Assert.Equal(2, table.VObjDataView.Count);
+            Assert.False(leftOnly.Judge());
+        }
+
+        [Fact]
+        public void OneZoneProcess_GivenTwoZones_FailsWithItsMessage()
+        {
+            var zones = new[] { 5, 100 }.Select(x => new RectangularRoiDefinition(new Rectangle(x, 5, 90, 140)));
+            var capture = Drawn.Image(m => { Cv2.Line(m, new(20, 75), new(80, 75), Scalar.White, 3); Cv2.Line(m, new(120, 75), new(180, 75), Scalar.White, 3); });
+
+            var result = Drawn.Run(Drawn.Step(ProcessType.LineCount, zones), null, capture);
+
+            Assert.False(result.Judge());
+            Assert.Equal("Text process only allows one process result.", result.Details);
         }
     }
 }

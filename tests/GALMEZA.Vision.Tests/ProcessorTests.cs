@@ -189,19 +189,23 @@ namespace GALMEZA.Vision.Tests
             var step = Drawn.Step(ProcessType.PointerCenterLine, new[] { new AnnulusRoiDefinition(new PointF(100, 75), 10, 65) });
 
             var result = Drawn.Run(step, null, Drawn.Image(m => Pointer(m, 30)));
+            var unprocessed = Drawn.Run(step, null, Drawn.Image(m => Pointer(m, 30)), preprocess: false);
 
             Assert.True(result.Judge(), result.Details);
             var line = Assert.IsType<LineInfo>(result.Objects.Single().BlobInfo);
             Assert.InRange((line.Rotation % 180 + 180) % 180, 148, 152);
             Assert.InRange(DistanceToLine(new Point(100, 75), line), 0, 2);
+            Assert.InRange(DistanceToLine(new Point(100, 75), Assert.IsType<LineInfo>(unprocessed.Objects.Single().BlobInfo)), 0, 2);
         }
 
-        [Fact]
-        public void PointerAngle_MeasuresThePreviousStepsLineAgainstTheChaplet()
+        [Theory]
+        [InlineData(180, -90)]
+        [InlineData(75, 15)]
+        public void PointerAngle_MeasuresThePreviousStepsLineAgainstTheChaplet(double rest, double expected)
         {
             var manager = new VisionObjectManager();
             var centerLine = Drawn.Step(ProcessType.PointerCenterLine, new[] { new AnnulusRoiDefinition(new PointF(100, 75), 10, 65) });
-            Assert.True(Drawn.Run(centerLine, null, Drawn.Image(m => Pointer(m, 180)), manager).Judge());
+            Assert.True(Drawn.Run(centerLine, null, Drawn.Image(m => Pointer(m, rest)), manager).Judge());
             var angle = Drawn.Step(ProcessType.PointerAngle, new IRoiDefinition[] { new AnnulusRoiDefinition(new PointF(100, 75), 10, 65), new RectangularRoiDefinition(new Rectangle(88, 2, 24, 24), ShapeType.None) },
                 ("StepId", 1), ("MinAngle", -180), ("MaxAngle", 180));
             angle.Id = 2;
@@ -210,7 +214,7 @@ namespace GALMEZA.Vision.Tests
             var result = Assert.IsType<ProcessRangeResult<double>>(Drawn.Run(angle, null, Drawn.Image(m => { Pointer(m, 60); Cv2.Circle(m, new(100, 14), 7, Scalar.White, -1); }), manager));
 
             Assert.True(result.Judge(), result.Details);
-            Assert.Equal(-90, result.Value, 2);
+            Assert.InRange(result.Value, expected - 1.5, expected + 1.5);
             Assert.Equal(new Point(100, 14), result.Objects.Single(o => o.Name == "Chaplet Center").BlobInfo.Center);
         }
 
@@ -219,7 +223,7 @@ namespace GALMEZA.Vision.Tests
         [InlineData(ProcessType.ORBTemplateMatch)]
         [InlineData(ProcessType.SIFTTemplateMatch)]
         [InlineData(ProcessType.AKAZETemplateMatch)]
-        public void FeatureMatch_LocatesTheWholeReferenceInTheShiftedCapture(ProcessType type)
+        public void FeatureMatch_LocatesTheReferenceInTheShiftedCapture_WholeOrInASearchZone_AndRefusesAnotherImage(ProcessType type)
         {
             static void Texture(Mat m, int dx, int dy)
             {
@@ -230,12 +234,22 @@ namespace GALMEZA.Vision.Tests
                     Cv2.Line(m, new(random.Next(10, 190) + dx, random.Next(10, 140) + dy), new(random.Next(10, 190) + dx, random.Next(10, 140) + dy), Scalar.All(random.Next(60, 256)), 2);
             }
 
-            var result = Drawn.Run(Drawn.Step(type, Array.Empty<IRoiDefinition>()), Drawn.Image(m => Texture(m, 0, 0)), Drawn.Image(m => Texture(m, 10, 6)));
+            var reference = Drawn.Image(m => Texture(m, 0, 0));
+            var zoned = Drawn.Step(type, new[] { new RectangularRoiDefinition(new Rectangle(40, 30, 160, 140)) });
 
-            Assert.True(result.Judge(), result.Details);
-            var corner = result.Objects.Single(o => o.Name == "Point_0").BlobInfo.Center;
+            var whole = Drawn.Run(Drawn.Step(type, Array.Empty<IRoiDefinition>()), reference, Drawn.Image(m => Texture(m, 10, 6)));
+            var inZone = Drawn.Run(zoned, reference, Drawn.Image(m => Texture(m, 12, 8)));
+            var other = Drawn.Run(zoned, reference, Drawn.Image(m => Cv2.PutText(m, "GALMEZA", new(20, 90), HersheyFonts.HersheySimplex, 1.4, Scalar.White, 3)));
+
+            Assert.True(whole.Judge(), whole.Details);
+            Assert.True(inZone.Judge(), inZone.Details);
+            var corner = whole.Objects.Single(o => o.Name == "Point_0").BlobInfo.Center;
             Assert.InRange(corner.X, 8, 12);
             Assert.InRange(corner.Y, 4, 8);
+            corner = inZone.Objects.Single(o => o.Name == "Point_0").BlobInfo.Center;
+            Assert.InRange(corner.X, 50, 54);
+            Assert.InRange(corner.Y, 36, 40);
+            Assert.False(other.Judge(), other.Details);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
         {
             var intersectionPoint = RetrieveLinesIntersection( TestableLine, OutlierLine);
             var zeroDegreesLine = new LineSegment2D(intersectionPoint, TargetPoint);
-            var pointerVectorPoint = TestableLine.P1;
+            var pointerVectorPoint = GeometryUtilities.GetDistanceBetweenPoints(TestableLine.P1, intersectionPoint) >= GeometryUtilities.GetDistanceBetweenPoints(TestableLine.P2, intersectionPoint) ? TestableLine.P1 : TestableLine.P2;
             var angleDifference = GetMisalignmentPointerAngle(pointerVectorPoint, intersectionPoint, TargetPoint);
 
             var actualPointerLine = GenerateLineSegment(intersectionPoint, pointerVectorPoint, zeroDegreesLine.Length);

@@ -32,6 +32,11 @@ public class FeatureMatchProcessor :
     /// </summary>
     public override bool IsObjectManagerRequired => false;
 
+    /// <summary>
+    /// The template is the same search zone of the reference, as the whole reference is without zones.
+    /// </summary>
+    protected override bool UsesTemplate => true;
+
     #endregion
 
     #region Constructor

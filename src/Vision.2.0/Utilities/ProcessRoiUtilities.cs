@@ -28,7 +28,7 @@ public static class ProcessRoiUtilities
         where TColor : struct, IColor
         where TDepth : new()
     {
-        var model = ((IPreprocessShallowCloneable)processModel).GetShallowCopy() as IProcessModel;
+        var model = ((IPreprocessShallowCloneable)processModel).GetShallowCopy(new RoiData(processModel.Roi) { Offset = Point.Empty, Rotation = 0 }) as IProcessModel;
         model.SetBitmapType(index: ProcessImageType.ImageTypeOriginal);
 
         ProcessType type = model.ProcessType;
@@ -59,12 +59,11 @@ public static class ProcessRoiUtilities
         where TColor : struct, IColor
         where TDepth : new()
     {
-        if (!processModel.ApplyPreprocessing)
-            return processModel.Bitmap.ToImage<TColor, TDepth>();
-
         var model = ((IPreprocessShallowCloneable)processModel).GetShallowCopy(new RoiData(existingData: processModel.Roi)) as IPreprocessModel;
 
-        if(extraPreprocesses != null && extraPreprocesses.Count > 0)
+        if (!processModel.ApplyPreprocessing)
+            model.Preprocesses = new List<Preprocess>();
+        else if(extraPreprocesses != null && extraPreprocesses.Count > 0)
         {
             model.Preprocesses = new List<Preprocess>();
             if(processModel.Preprocesses != null && processModel.Preprocesses.Count > 0)

@@ -25,6 +25,8 @@ namespace GALMEZA.Vision.ImageProcessing
             if (image_template is null)
                 throw new InvalidOperationException("Template image is null.");
             var result = GetTemplateMatch(image, parameters, image_template, out var templateMatchObj);
+            if (processModel.Roi.Definitions.Count > 1)
+                templateMatchObj.Name += $"_{processModel.Roi.Definitions.IndexOf(sourceModel.Roi)}";
             visionObjects.Register(templateMatchObj, sourceModel.Roi);
             return result;
         }

@@ -46,6 +46,9 @@ namespace GALMEZA.Vision.ImageProcessing
 
         public bool IsDualSearchZoneProcess { get; private set; }
 
+        /// <summary>If <c>true</c>, each search zone is given its template (the template zone of the reference).</summary>
+        protected virtual bool UsesTemplate => IsDualSearchZoneProcess;
+
         /// <inheritdoc/>
         public override void Initialize(IProcessModel processModel, IVisionObjectManager vObjectManager)
         {
@@ -109,11 +112,10 @@ namespace GALMEZA.Vision.ImageProcessing
                 throw new InvalidOperationException("Image result for ROI processing cannot be null.");
             }
 
-            VisionObjectSets.RegisterRange(visionObjects);
-
             List<VisionObject> offsetedResults = visionObjects.GetOffsetedVisionObjectList();
 
             var procResult = MergeRoiSeparableResults(roiResults, processModel, parameters, resImage, offsetedResults);
+            VisionObjectSets.RegisterRange(visionObjects);
             return procResult;
         }
 
@@ -174,8 +176,8 @@ namespace GALMEZA.Vision.ImageProcessing
             foreach (var roi in processModel.Roi.Definitions)
             {
                 IRoiDefinition defForTemplate = null;
-                var preprocessedTemplate = IsDualSearchZoneProcess ? GetTemplateRoiOffsetedPreprocessedImage(processModel, out defForTemplate, roi) : null;
-                var imageModelTemplate = IsDualSearchZoneProcess ? new ImageRoiModel<TColorIn, TDepthIn>(defForTemplate, preprocessedTemplate) : null;
+                var preprocessedTemplate = UsesTemplate ? GetTemplateRoiOffsetedPreprocessedImage(processModel, out defForTemplate, roi) : null;
+                var imageModelTemplate = UsesTemplate ? new ImageRoiModel<TColorIn, TDepthIn>(defForTemplate, preprocessedTemplate) : null;
 
                 roiManager.SetNewRoi(roi, offset);
                 Image<TColorIn, TDepthIn> preparedImage = roiManager.GetRoiOnlyCopy();

@@ -184,9 +184,9 @@ namespace GALMEZA.Vision.Services
                 return;
             }
 
-            _semaphore.Wait();
             var (vstep, imageType, nest, runMode, applyPreprocess) = runParams;
             var bitmapSet = this.PathManagerService.Manager.GetBitmapSet(vstep, imageType, nest, runMode == ProcessingServiceRunMode.Run, cameraCapture);
+            _semaphore.Wait();
             try
             {
                 var result = ProcessVstepNoMutex(runParams, bitmapSet, cropMode, explicitRoiOffset);
@@ -232,7 +232,7 @@ namespace GALMEZA.Vision.Services
 
             Bitmap[] correctedBitmapArray = new Bitmap[bitmapSet.Count];
             CameraControl[] presetArray = CreatePresetClonedArray(appliedPreset, bitmapSet.Count);
-            List<CameraMergeInput> inputList = [.. bitmapSet.OrderBy(s => s.Camera.Position)];
+            List<CameraMergeInput> inputList = [.. bitmapSet.OrderBy(s => s.Camera?.Position)];
             Parallel.For(0, bitmapSet.Count, i =>
             {
                 correctedBitmapArray[i] = UndistortIfAvailable(inputList[i], presetArray[i]);

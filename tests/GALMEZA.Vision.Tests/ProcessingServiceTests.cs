@@ -102,6 +102,20 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
+        public void RunStepBase_AfterACaptureThatDoesNotLoad_RunsAgain()
+        {
+            var paths = VisionData.NewPathService();
+            var service = new Service(paths);
+            var broken = Inspection(paths, Scene());
+            File.WriteAllText(paths.Manager.GetImagePath(broken.Process, ProcessImageType.Capture, false, 1), "not an image");
+            Assert.Throws<ArgumentException>(() => service.Run(Params(broken)));
+
+            var good = Inspection(paths, Scene());
+            Assert.True(Task.Run(() => service.Run(Params(good))).Wait(TimeSpan.FromSeconds(15)));
+            Assert.True(service.ResultService.Passed, service.ResultService.RunDetails);
+        }
+
+        [Fact]
         public void FiducialCorrection_IsWhatFindsTheShiftedPart()
         {
             var paths = VisionData.NewPathService();
@@ -186,6 +200,7 @@ namespace GALMEZA.Vision.Tests
             Assert.True(LineSpread(distorted, 0) > 6);
             Assert.True(LineSpread(merged, 240) < 3);
             Assert.Null(ProcessingServiceBase.UndistortAndMerge(new List<CameraMergeInput>()));
+            Assert.Equal(new Size(440, 180), ProcessingServiceBase.UndistortAndMerge(new() { inputs[0], new(null, new Bitmap(200, 150)) }).Size);
         }
 
         /// <summary>A grid of vertical lines every 40 px, seen through the lens of the calibration (at half its calibrated size).</summary>

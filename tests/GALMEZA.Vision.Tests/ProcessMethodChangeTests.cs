@@ -40,6 +40,7 @@ namespace GALMEZA.Vision.Tests
                 context.SaveChanges();
 
                 VProcessTypeUtilities.ChangeProcessMethod(context, process, ProcessType.ContourBlobCount);
+                Assert.Equal(new Rectangle(10, 20, 30, 40), ROIUtilities.GetRoiDefinition(process.Vsteps[1].SearchZones[1]).ToIntegerEnclosingRectangle());
                 context.SaveChanges();
                 processId = process.Id;
             }

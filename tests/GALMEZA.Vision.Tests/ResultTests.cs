@@ -86,6 +86,17 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
+        public void PassFailAndImmutableResults_ExportTheirJudgementWithNoShapes()
+        {
+            foreach (var result in new IProcessResult[] { new PassProcessResult(), new FailProcessResult(), new ProcessImmutableResult<int>(3, 3) })
+            {
+                var exported = result.ToExecutionResult();
+                Assert.Empty(exported.Shapes);
+                Assert.Equal(result.Judge(), exported.JudgeResult.Passed);
+            }
+        }
+
+        [Fact]
         public void MultipleResult_PassesOnlyWhenAllPass_AndRefusesMixedJudgeTypes()
         {
             IProcessResult[] ranges = { new ProcessRangeResult<int>(1, 3, 2), new ProcessRangeResult<int>(1, 3, 9) };

@@ -37,12 +37,14 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
-        public void LiveImagesAndExplicitPaths_AreNotWatched()
+        public void LiveImagesExplicitPathsAndImagesWithNoFile_AreNotWatched()
         {
             var (paths, process) = RegisteredProcess();
             using var watch = new VisionImageWatchService(paths);
 
             watch.SetImageToWatch(process, ProcessImageType.Live, 1);
+            Assert.Null(watch.VisionImagePath);
+            watch.SetImageToWatch(process, ProcessImageType.ColorBitmap, 1);
             Assert.Null(watch.VisionImagePath);
             process.ExplicitCapturePaths.Add(Path.Combine(paths.Manager.GetBaseDirectory(), "explicit.bmp"));
             watch.SetImageToWatch(process, ProcessImageType.Capture, 1);

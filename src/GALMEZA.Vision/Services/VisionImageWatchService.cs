@@ -66,6 +66,7 @@ namespace GALMEZA.Vision.Services
             if (imageType == ProcessImageType.Reference && process.HasExplicitReferencePath) return;
 
             var imagePath = _pathManagerService.Manager.GetImagePath(process, imageType, true, selectedNest, false);
+            if (imagePath == null) return;
             var fileInfo = new FileInfo(imagePath);
             var directory = fileInfo.DirectoryName;
             if (!Directory.Exists(directory)) return;

@@ -69,6 +69,7 @@ namespace GALMEZA.Vision.Utilities
 
 			var newCoordinates = roiDefinition.ToDbCoordinates();
 			context.DeleteCoordinates(searchZone.Coordinates);
+			searchZone.Coordinates.Clear();
 
 			foreach (var coordinate in newCoordinates)
 			{

@@ -21,6 +21,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
         {
             Value = value;
             CompareValue = comparison;
+            Objects = new List<VisionObject>();
         }
 
         public object GetComparisonValue()

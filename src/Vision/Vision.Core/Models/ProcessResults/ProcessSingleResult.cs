@@ -17,6 +17,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
 
         public ProcessSingleResult()
         {
+            Objects = new List<VisionObject>();
         }
 
         public bool Judge()

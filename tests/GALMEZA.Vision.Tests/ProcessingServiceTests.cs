@@ -102,7 +102,7 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
-        public void RunStepBase_AfterACaptureThatDoesNotLoad_RunsAgain()
+        public async Task RunStepBase_AfterACaptureThatDoesNotLoad_RunsAgain()
         {
             var paths = VisionData.NewPathService();
             var service = new Service(paths);
@@ -110,8 +110,8 @@ namespace GALMEZA.Vision.Tests
             File.WriteAllText(paths.Manager.GetImagePath(broken.Process, ProcessImageType.Capture, false, 1), "not an image");
             Assert.Throws<ArgumentException>(() => service.Run(Params(broken)));
 
-            var good = Inspection(paths, Scene());
-            Assert.True(Task.Run(() => service.Run(Params(good))).Wait(TimeSpan.FromSeconds(15)));
+            var good = Task.Run(() => service.Run(Params(Inspection(paths, Scene()))));
+            Assert.Same(good, await Task.WhenAny(good, Task.Delay(TimeSpan.FromSeconds(15))));
             Assert.True(service.ResultService.Passed, service.ResultService.RunDetails);
         }
 

@@ -37,7 +37,7 @@ namespace GALMEZA.Vision.DB
             [PreprocessType.HysteresisThreshold] = new[] { ("minValue", "50"), ("maxValue", "150") },
             [PreprocessType.AdaptiveThreshold] = new[] { ("thresholdType", "GaussianC"), ("blockSize", "11"), ("param1", "2") },
             [PreprocessType.AdaptiveHistogramEqualization] = new[] { ("clipLimit", "2"), ("tileGridSize", "8") },
-            [PreprocessType.SkewCorrection] = new[] { ("useCannyEdgeDetector", "false"), ("cannyLowerThreshold", "50"), ("customCannyHigherThreshold", "false") },
+            [PreprocessType.SkewCorrection] = new[] { ("useCannyEdgeDetector", "false"), ("cannyLowerThreshold", "50"), ("customCannyHigherThreshold", "150") },
             [PreprocessType.UnsharpMasking] = new[] { ("kernelSize", "5"), ("weight", "1") },
             [PreprocessType.DCTDenoise] = new[] { ("blockSize", "16"), ("sigma", "15") }
         };

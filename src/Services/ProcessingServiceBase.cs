@@ -456,7 +456,7 @@ namespace GALMEZA.Vision.Services
                 return FiducialResult.GetDefaultResult();
             }
 
-            var bitmapSet = this.PathManagerService.Manager.GetBitmapSet(fiducialStep, imageType, nest, true, cameraCapture);
+            using var bitmapSet = this.PathManagerService.Manager.GetBitmapSet(fiducialStep, imageType, nest, true, cameraCapture);
             return GetFiducialResult(process, bitmapSet);
         }
 

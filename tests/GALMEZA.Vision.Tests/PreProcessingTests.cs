@@ -86,6 +86,9 @@ namespace GALMEZA.Vision.Tests
             var roi = new RectangularRoiDefinition(new Rectangle(0, 30, 10, 10));
             var rotated = ImagePreProcessing.PreProcessImage<Bgr, byte>(Model(Step(new[] { roi }, Pre(PreprocessType.None)), DataOutsideRoiCondition.Keep, rotation: 90));
             Assert.Equal((255, 255, 255), Px(rotated, 3, 36));
+            using var point = Model(Step(new[] { roi }, Pre(PreprocessType.None)), DataOutsideRoiCondition.Keep, rotation: -90);
+            point.Roi.Definitions.Add(new PointRoiDefinition(new PointF(5, 5)));
+            Assert.Throws<InvalidOperationException>(() => ImagePreProcessing.PreProcessImage<Bgr, byte>(point));
         }
 
         public static TheoryData<PreprocessType, (string, object)[], Func<Image<Bgr, byte>, bool>> Cases => new()
@@ -120,6 +123,7 @@ namespace GALMEZA.Vision.Tests
             { PreprocessType.AdaptiveThreshold, new (string, object)[0], r => Px(r, 10, 10).R != Px(r, 9, 9).R },
             { PreprocessType.AdaptiveHistogramEqualization, new (string, object)[0], r => !Px(r, 0, 0).Equals((40, 80, 120)) },
             { PreprocessType.SkewCorrection, new (string, object)[0], r => Px(r, 20, 20).Equals((255, 255, 255)) },
+            { PreprocessType.SkewCorrection, new[] { ("useCannyEdgeDetector", (object)true), ("customCannyHigherThreshold", 150) }, r => Px(r, 20, 20).Equals((255, 255, 255)) },
             { PreprocessType.UnsharpMasking, new (string, object)[0], r => Px(r, 9, 15).R < 120 },
             { PreprocessType.DCTDenoise, new (string, object)[0], r => Px(r, 3, 3).R < 255 }
         };

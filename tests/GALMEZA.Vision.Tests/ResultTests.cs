@@ -68,6 +68,7 @@ namespace GALMEZA.Vision.Tests
             var expected = new HSV { Hue = 60, Saturation = 200, Value = 200, HueLowerOffset = 10, HueUpperOffset = 10, SaturationLowerOffset = 50, SaturationUpperOffset = 55, ValueLowerOffset = 50, ValueUpperOffset = 55 };
             Assert.True(new ProcessColorResult(expected, new HSV { Hue = 70, Saturation = 150, Value = 255 }).Judge());
             Assert.False(new ProcessColorResult(expected, new HSV { Hue = 71, Saturation = 200, Value = 200 }).Judge());
+            Assert.True(new ProcessColorResult(expected, null).Judge(new HSV { Hue = 70, Saturation = 150, Value = 255 }));
 
             Assert.True(new MinProcessResult<int>(null, 5, 5).Judge());
             Assert.False(new MinProcessResult<int>(null, 5, 5, isInclusive: false).Judge());

@@ -42,17 +42,17 @@ namespace GALMEZA.Vision.Core.ImageProcessing
             public Image<TColor, TDepth> ImageFlipHorizontalVertical(Inter interpolation)
                 => image.Map((s, d) => Cv2.Flip(s, d, FlipMode.XY));
 
-            /// <summary>Measures the skew of the foreground (the minority side of Otsu, or Canny edges when a lower threshold is given;
-            /// the upper one is Otsu's threshold when <paramref name="otsuCannyUpperThreshold"/>, else 3x the lower) and rotates it straight.
+            /// <summary>Measures the skew of the foreground (the minority side of Otsu, or Canny edges between the two thresholds
+            /// when <paramref name="useCannyEdgeDetector"/> and a lower threshold is given) and rotates it straight.
             /// <paramref name="skewAngle"/> is the skew found, counter-clockwise positive.</summary>
-            public Image<TColor, TDepth> ApplySkewCorrection(out double skewAngle, bool otsuCannyUpperThreshold, int? cannyLowerThreshold)
+            public Image<TColor, TDepth> ApplySkewCorrection(out double skewAngle, bool useCannyEdgeDetector, int? cannyLowerThreshold, int cannyHigherThreshold)
             {
                 using var foreground = GrayMat(image);
-                var otsu = Cv2.Threshold(foreground, foreground, 0, 255, ThresholdTypes.Binary | ThresholdTypes.Otsu);
-                if (cannyLowerThreshold is int lower)
+                Cv2.Threshold(foreground, foreground, 0, 255, ThresholdTypes.Binary | ThresholdTypes.Otsu);
+                if (useCannyEdgeDetector && cannyLowerThreshold is int lower)
                 {
                     using var gray = GrayMat(image);
-                    Cv2.Canny(gray, foreground, lower, otsuCannyUpperThreshold ? otsu : 3 * lower);
+                    Cv2.Canny(gray, foreground, lower, cannyHigherThreshold);
                 }
                 else if (Cv2.CountNonZero(foreground) > foreground.Total() / 2)
                 {

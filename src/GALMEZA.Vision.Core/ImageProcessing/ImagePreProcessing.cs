@@ -63,7 +63,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 {
                     foreach (var roi in optionsModel.Roi.Definitions)
                     {
-                        if (rotation > RoiMaskUtilities.MinAllowedRotation && roi is not IRotatableRoi)
+                        if (Math.Abs(rotation) > RoiMaskUtilities.MinAllowedRotation && roi is not IRotatableRoi)
                         {
                             throw new InvalidOperationException($"Rotation is different from zero but ROI type \"{roi.RoiType}\" is not a valid rotatable ROI.");
                         }
@@ -970,11 +970,11 @@ namespace GALMEZA.Vision.ImageProcessing
         {
             var useCannyEdgeDetector = paramList[0].Value.Parse<bool>();
             var customCannyLowerThreshold = paramList[1].Value.Parse<int>();
-            var customCannyHigherThreshold = paramList[2].Value.Parse<bool>();
+            var customCannyHigherThreshold = paramList[2].Value.Parse<int>();
 
             int? cannyLowerThreshold = useCannyEdgeDetector ? customCannyLowerThreshold : null;
 
-            sourceImage = sourceImage.ApplySkewCorrection(out double skewAngle, customCannyHigherThreshold, cannyLowerThreshold);
+            sourceImage = sourceImage.ApplySkewCorrection(out double skewAngle, useCannyEdgeDetector, cannyLowerThreshold, customCannyHigherThreshold);
 
             return sourceImage;
         }

@@ -31,7 +31,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
 		{
 			Objects = new List<VisionObject>();
 
-			if (expected == null || resulting == null)
+			if (expected == null)
 				return;
 
 			Expected = expected;

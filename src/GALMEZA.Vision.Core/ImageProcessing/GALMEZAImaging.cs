@@ -47,16 +47,17 @@ namespace GALMEZA.Vision.Core.ImageProcessing
             /// <paramref name="skewAngle"/> is the skew found, counter-clockwise positive.</summary>
             public Image<TColor, TDepth> ApplySkewCorrection(out double skewAngle, bool useCannyEdgeDetector, int? cannyLowerThreshold, int cannyHigherThreshold)
             {
-                using var foreground = GrayMat(image);
-                Cv2.Threshold(foreground, foreground, 0, 255, ThresholdTypes.Binary | ThresholdTypes.Otsu);
+                using var gray = GrayMat(image);
+                using var foreground = new Mat();
                 if (useCannyEdgeDetector && cannyLowerThreshold is int lower)
                 {
-                    using var gray = GrayMat(image);
                     Cv2.Canny(gray, foreground, lower, cannyHigherThreshold);
                 }
-                else if (Cv2.CountNonZero(foreground) > foreground.Total() / 2)
+                else
                 {
-                    Cv2.BitwiseNot(foreground, foreground);
+                    Cv2.Threshold(gray, foreground, 0, 255, ThresholdTypes.Binary | ThresholdTypes.Otsu);
+                    if (Cv2.CountNonZero(foreground) > foreground.Total() / 2)
+                        Cv2.BitwiseNot(foreground, foreground);
                 }
 
                 using var points = new Mat();

@@ -15,7 +15,7 @@ namespace GALMEZA.Vision.Tests
         private record Changes(IEnumerable<ITreeGroupable> RegisteredNodes, IEnumerable<ITreeGroupable> UnregisteredNodes) : ITreeGroupableCategorySet;
 
         [Fact]
-        public void Job21_PathManagerService_SavesAProcess_AndGivesItsStepTheReferenceAndCaptureOfTheNest()
+        public void PathManagerService_SavesAProcess_AndGivesItsStepTheReferenceAndCaptureOfTheNest()
         {
             var manager = NewPathService().Manager;
             var process = Process("P", ProcessType.TemplateMatch);

@@ -20,7 +20,7 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
-        public void Job22_WritingTheWatchedCaptureOfAStep_RaisesTheChange_AndASiblingFileDoesNot()
+        public void WritingTheWatchedCaptureOfAStep_RaisesTheChange_AndASiblingFileDoesNot()
         {
             var (paths, process) = RegisteredProcess();
             using var watch = new VisionImageWatchService(paths);

@@ -7,7 +7,7 @@ namespace GALMEZA.Mathematics
     public static class PointExtensions
     {
         /// <summary>Returns <paramref name="point"/> - <paramref name="other"/>.</summary>
-        public static Point Substract(this Point point, Point other) => new Point(point.X - other.X, point.Y - other.Y);
+        public static Point Subtract(this Point point, Point other) => new Point(point.X - other.X, point.Y - other.Y);
 
         public static Point ApplyPointOffset(this Point point, Point offset) => new Point(point.X + offset.X, point.Y + offset.Y);
 

@@ -8,7 +8,7 @@ namespace GALMEZA.Vision.Camera
     public static class CameraCalibrationUtilities
     {
         /// <summary>Removes the lens distortion of a capture, the calibration scaled to the capture's size.</summary>
-        public static Bitmap UnDistort(Bitmap bitmap, CameraCalibration calibration, CameraCaptureContext context)
+        public static Bitmap Undistort(Bitmap bitmap, CameraCalibration calibration, CameraCaptureContext context)
         {
             double scaleX = (double)context.Size.Width / calibration.ImageSize.Width;
             double scaleY = (double)context.Size.Height / calibration.ImageSize.Height;

@@ -37,14 +37,14 @@ namespace GALMEZA.Vision.Tests
         }
 
         [Fact]
-        public void DeleteOutOFBoundsZones_RemovesAndReturnsTheZonesNotInsideTheBox()
+        public void DeleteOutOfBoundsZones_RemovesAndReturnsTheZonesNotInsideTheBox()
         {
             var inside = Zone(new RectangularRoiDefinition(new Rectangle(0, 0, 10, 10)));
             var across = Zone(new RectangularRoiDefinition(new Rectangle(95, 0, 10, 10)));
             var step = new Vstep { SearchZones = { inside, across } };
             var box = new BoundingBox(new Rectangle(0, 0, 100, 50), 0).GetIntersectionBox(new BoundingBox(new Rectangle(0, 0, 200, 200), 0));
 
-            Assert.Equal(new[] { across }, ROIUtilities.DeleteOutOFBoundsZones(step, box));
+            Assert.Equal(new[] { across }, ROIUtilities.DeleteOutOfBoundsZones(step, box));
             Assert.Equal(new[] { inside }, step.SearchZones);
         }
 

@@ -362,7 +362,7 @@ namespace GALMEZA.Vision.Core.ImageProcessing
             public Image<TColor, TDepth> ImageAddValue(byte red, byte green, byte blue)
                 => image.MapValues(red, green, blue, (v, k) => v + k);
 
-            public Image<TColor, TDepth> ImageSubstractValue(byte red, byte green, byte blue)
+            public Image<TColor, TDepth> ImageSubtractValue(byte red, byte green, byte blue)
                 => image.MapValues(red, green, blue, (v, k) => v - k);
 
             public Image<TColor, TDepth> ImageAverageValue(byte red, byte green, byte blue)

@@ -93,7 +93,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
             try
             {
-                return BitmapMergeUtilities.MergeProcessedRoiResultsImage<TColor, TDepth>(listWithProcessedChunks, optionsModel.Roi.MaskAplication, bitmapToProcess);
+                return BitmapMergeUtilities.MergeProcessedRoiResultsImage<TColor, TDepth>(listWithProcessedChunks, optionsModel.Roi.MaskApplication, bitmapToProcess);
             }
             finally
             {
@@ -607,7 +607,7 @@ namespace GALMEZA.Vision.ImageProcessing
                     break;
                 //Subtract
                 case MathOperation.Subtraction:
-                    result = bitmap.ImageSubstractValue((byte)redValue, (byte)greenValue, (byte)blueValue);
+                    result = bitmap.ImageSubtractValue((byte)redValue, (byte)greenValue, (byte)blueValue);
                     break;
                 //Avg
                 case MathOperation.Average:

@@ -39,7 +39,7 @@ namespace GALMEZA.Vision.Core.Models
                 ReferenceRois = zones.Where(r => r.RoiType == ShapeType.Point).ToList(),
                 Offset = parameters.Offset,
                 Rotation = parameters.Rotation,
-                MaskAplication = roiCondition
+                MaskApplication = roiCondition
             };
         }
 

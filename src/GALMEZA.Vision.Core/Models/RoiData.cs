@@ -13,7 +13,7 @@ namespace GALMEZA.Vision.Core.Models
         public List<IRoiDefinition> ReferenceRois { get; set; } = new();
         public Point Offset { get; set; }
         public int Rotation { get; set; }
-        public DataOutsideRoiCondition MaskAplication { get; set; }
+        public DataOutsideRoiCondition MaskApplication { get; set; }
 
         public RoiData()
         {
@@ -25,7 +25,7 @@ namespace GALMEZA.Vision.Core.Models
             ReferenceRois = existingData.ReferenceRois.ToList();
             Offset = existingData.Offset;
             Rotation = existingData.Rotation;
-            MaskAplication = existingData.MaskAplication;
+            MaskApplication = existingData.MaskApplication;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
                 throw new InvalidOperationException($"Two lines are needed to get the pointer center. Lines found: {result_p.Count}, apply proper line threshold to define a line.");
             }
 
-            List<LineSegmentDefinition> firstSidedLines = new List<LineSegmentDefinition>();
+            List<LineSegmentDefinition> firstSideLines = new List<LineSegmentDefinition>();
             List<LineSegmentDefinition> secondSideLines = new List<LineSegmentDefinition>();
             List<LineSegment2D> computedLines = new List<LineSegment2D>();
 
@@ -59,7 +59,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
             if (result_p[0].BlobInfo is LineInfo lineBlobInfo)
             {
                 var firstSideLine = lineBlobInfo.ToLineSegment2D();
-                firstSidedLines.Add(new LineSegmentDefinition(firstSideLine.ToLineSegment()));
+                firstSideLines.Add(new LineSegmentDefinition(firstSideLine.ToLineSegment()));
             }
             else
             {
@@ -71,9 +71,9 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
                 if (result_p[i].BlobInfo is LineInfo lineBlobInfoN)
                 {
                     var newLine = new LineSegment(lineBlobInfoN.P1, lineBlobInfoN.P2);
-                    if (!AreComplementaryLines(firstSidedLines[0].LineSegment, newLine, minPointerWidth))
+                    if (!AreComplementaryLines(firstSideLines[0].LineSegment, newLine, minPointerWidth))
                     {
-                        firstSidedLines.Add(new LineSegmentDefinition(newLine));
+                        firstSideLines.Add(new LineSegmentDefinition(newLine));
                     }
                     else
                     {
@@ -82,17 +82,17 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
                 }
             }
 
-            if (firstSidedLines.Count == 0 || secondSideLines.Count == 0)
+            if (firstSideLines.Count == 0 || secondSideLines.Count == 0)
             {
                 throw new InvalidOperationException($"Could not get a valid line for each pointer side (2). Results extracted from hough algorithm: {result_p.Count}.");
             }
 
             // get mean line for each side
-            var firstMeanLineDef = GeometryUtilities.GetAverageSimilarLine(firstSidedLines.Select(l => l.Definition));
+            var firstMeanLineDef = GeometryUtilities.GetAverageSimilarLine(firstSideLines.Select(l => l.Definition));
             var secondMeanLineDef = GeometryUtilities.GetAverageSimilarLine(secondSideLines.Select(l => l.Definition));
 
             // get line segment with most length
-            var firstLine = firstSidedLines.MaxBy(l => l.LineSegment.Length).LineSegment;
+            var firstLine = firstSideLines.MaxBy(l => l.LineSegment.Length).LineSegment;
             var secondLine = secondSideLines.MaxBy(l => l.LineSegment.Length).LineSegment;
 
             computedLines.Add(GetAdaptedLine(firstLine, firstMeanLineDef, null, null, 0, source.Height));

@@ -53,13 +53,13 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
 
         private static Point RetrieveLinesIntersection(LineSegment2D lineOne, LineSegment2D lineTwo)
         {
-            var pointerLinesIntercect = GeometryUtilities.GetIntersection(new List<ILineSegment>{lineOne.ToLineSegment(), lineTwo.ToLineSegment()});
-            if (pointerLinesIntercect == null)
+            var pointerLinesIntersection = GeometryUtilities.GetIntersection(new List<ILineSegment>{lineOne.ToLineSegment(), lineTwo.ToLineSegment()});
+            if (pointerLinesIntersection == null)
             {
                 throw new InvalidOperationException("Lines detected does not intersect at any given time.");
             }
 
-            return pointerLinesIntercect.Value;
+            return pointerLinesIntersection.Value;
         }
     }
 }

@@ -96,7 +96,7 @@ namespace GALMEZA.Vision.ImageProcessing
         {
             base.Initialize(processModel, vObjectManager);
             _processRoiCondition = Parameters.DisplayLines ?
-                DataOutsideRoiCondition.Show : ((IPreprocessModel)processModel).Roi.MaskAplication;
+                DataOutsideRoiCondition.Show : ((IPreprocessModel)processModel).Roi.MaskApplication;
         }
 
         /// <inheritdoc/>

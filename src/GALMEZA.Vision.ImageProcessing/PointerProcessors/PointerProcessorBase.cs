@@ -26,9 +26,9 @@ namespace GALMEZA.Vision.ImageProcessing
         protected Image<Bgr, byte> GetCenterLine(IHoughLinesParameters parameters, IRoiDefinition pointerRoi, Image<Bgr, byte> pointerRoiImg,
             out LineSegment2D pointerLine, out VisionObjectSet visionObjectContainer)
         {
-            HoughCenterLineDetector<Bgr, byte> centerLineDtector = new(pointerRoiImg, parameters);
-            centerLineDtector.ComputeCenterLine();
-            LineSegment2D centerLineFound = centerLineDtector.ResultLine;
+            HoughCenterLineDetector<Bgr, byte> centerLineDetector = new(pointerRoiImg, parameters);
+            centerLineDetector.ComputeCenterLine();
+            LineSegment2D centerLineFound = centerLineDetector.ResultLine;
 
             VisionObject centerLine = new()
             {
@@ -40,7 +40,7 @@ namespace GALMEZA.Vision.ImageProcessing
             Core.Models.LineInfo resultingLine = visionObjectContainer.OffsetedObjects.FirstOrDefault()?.BlobInfo as Core.Models.LineInfo;
             pointerLine = resultingLine.ToLineSegment2D();
 
-            return centerLineDtector.ResultImage;
+            return centerLineDetector.ResultImage;
         }
     }
 }

@@ -82,7 +82,7 @@ namespace GALMEZA.Vision.ImageProcessing
         public Size SourceSize => Source.Size;
 
         public virtual bool OrderVisionObjects => true;
-        public virtual DataOutsideRoiCondition ProcessRoiCondition => ProcessModel.Roi.MaskAplication;
+        public virtual DataOutsideRoiCondition ProcessRoiCondition => ProcessModel.Roi.MaskApplication;
 
         /// <summary>
 		/// Initializes a new <see cref="ImageProcessor"/> instance.

@@ -47,7 +47,7 @@ namespace GALMEZA.Vision.ImageProcessing
         public Size SourceSize => Source.Size;
         public IEnumerable<IRoiDefinition> RoiDefinitions => ProcessModel.Roi.Definitions;
         public virtual int DecimalsToRoundObjectData => 6;
-        public virtual DataOutsideRoiCondition ProcessRoiCondition => ProcessModel.Roi.MaskAplication;
+        public virtual DataOutsideRoiCondition ProcessRoiCondition => ProcessModel.Roi.MaskApplication;
         #endregion
 
         #region Constructors

@@ -202,7 +202,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 roiImageModels.Add(new CroppedRoiModel<TColorIn, TDepthIn>(cast, roi, originalImageSize, offset));
             }
 
-            resImage = BitmapMergeUtilities.MergeProcessedRoiResultsImage(roiImageModels, processModel.Roi.MaskAplication, source).Convert<TColorOut, TDepthOut>();
+            resImage = BitmapMergeUtilities.MergeProcessedRoiResultsImage(roiImageModels, processModel.Roi.MaskApplication, source).Convert<TColorOut, TDepthOut>();
 
             return roiResults;
         }

@@ -290,7 +290,7 @@ namespace GALMEZA.Vision.Services
             }
 
             CameraCaptureContext current = GenerateCurrentCaptureContext(bmp.Size, camera, appliedPreset);
-            return CameraCalibrationUtilities.UnDistort(bmp, calibration, current);
+            return CameraCalibrationUtilities.Undistort(bmp, calibration, current);
         }
 
         private static CameraCaptureContext GenerateCurrentCaptureContext(Size size, GALMEZA.Vision.DB.Camera camera, CameraControl appliedPreset)
@@ -525,7 +525,7 @@ namespace GALMEZA.Vision.Services
             fiducialManager.SetBitmapSet(bitmapSet);
             var fResult = fiducialManager.GetFiducialData(process);
             fidSw.Stop();
-            Serilog.Log.Information("Fiducial process took: {@Ellapsed}ms", fidSw.Elapsed.TotalMilliseconds);
+            Serilog.Log.Information("Fiducial process took: {Elapsed}ms", fidSw.Elapsed.TotalMilliseconds);
             return fResult;
         }
 
@@ -536,7 +536,7 @@ namespace GALMEZA.Vision.Services
                 return;
             }
 
-            var deletedZones = ROIUtilities.DeleteOutOFBoundsZones(vstep, limitBox);
+            var deletedZones = ROIUtilities.DeleteOutOfBoundsZones(vstep, limitBox);
             if (logDeletedCount && deletedZones.Any())
             {
                 Serilog.Log.Warning("{ZonesDeletedCount} zones were excluded from processing", deletedZones.Count());

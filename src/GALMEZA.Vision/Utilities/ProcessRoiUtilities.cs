@@ -87,7 +87,7 @@ public static class ProcessRoiUtilities
         if (offset.HasValue)
             model.Roi.Offset = new Point(model.Roi.Offset.X + offset.Value.X, model.Roi.Offset.Y + offset.Value.Y);
 
-        model.Roi.MaskAplication = roiCondition;
+        model.Roi.MaskApplication = roiCondition;
         model.Roi.Definitions = new List<IRoiDefinition> { processableRoi };
 
         return ImagePreProcessing.PreProcessImage<TColor, TDepth>(model);

@@ -24,7 +24,7 @@ namespace GALMEZA.Vision.Core.Utilities.ROI
         public static Point GetRoiOffset(IRoiDefinition roi) => roi.ToIntegerEnclosingRectangle().Location;
 
         /// <summary>Removes from the step the search zones that do not fall inside the box, and returns them.</summary>
-        public static IEnumerable<SearchZone> DeleteOutOFBoundsZones(Vstep vstep, BoundingBox limitBox)
+        public static IEnumerable<SearchZone> DeleteOutOfBoundsZones(Vstep vstep, BoundingBox limitBox)
         {
             var outOfBounds = vstep.SearchZones.Where(z => !limitBox.Contains(GetRoiDefinition(z).ToIntegerEnclosingRectangle())).ToList();
             foreach (var zone in outOfBounds)

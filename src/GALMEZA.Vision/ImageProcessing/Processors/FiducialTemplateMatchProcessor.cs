@@ -45,7 +45,7 @@ namespace GALMEZA.Vision.ImageProcessing
             var templateSourceOffset = GetTemplateSourceOffset(sourceRoiDefinition);
             var unrotatedTemplateInfo = GetFirstValidShapeInfo<TemplateMatchInfo>(templateRegisterSet, false);
             var candidateSourceInfo = GetFirstValidShapeInfo<TemplateMatchInfo>(templateRegisterSet, true);
-            var unrotatedResultOffset = unrotatedTemplateInfo.TopLeft.Substract(templateSourceOffset);
+            var unrotatedResultOffset = unrotatedTemplateInfo.TopLeft.Subtract(templateSourceOffset);
 
             if (!parameters.CompensateAngle || !unrotatedTemplateResult.Judge())
             {
@@ -145,7 +145,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 };
             }
 
-            var rotatedResultOffsetReal = GetFirstValidShapeInfo<TemplateMatchInfo>(rotatedTemplateRegisterSet, false).TopLeft.Substract(templateSourceOffset);
+            var rotatedResultOffsetReal = GetFirstValidShapeInfo<TemplateMatchInfo>(rotatedTemplateRegisterSet, false).TopLeft.Subtract(templateSourceOffset);
             var rotatedSourceInfo = GetFirstValidShapeInfo<TemplateMatchInfo>(rotatedTemplateRegisterSet, true);
             return new ProcessFiducialAngledResult(rotatedSourceInfo, rotatedResultOffsetReal, (int)rotation)
             {

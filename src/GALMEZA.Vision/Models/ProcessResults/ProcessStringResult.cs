@@ -108,9 +108,9 @@ namespace GALMEZA.Vision.Models.ProcessResults
             return DetailedJudge();
         }
 
-        public void SetComparisonValue(object newvalue)
+        public void SetComparisonValue(object newValue)
         {
-            if (newvalue is string value) 
+            if (newValue is string value) 
                 Value = value;
         }
 

@@ -406,20 +406,20 @@ namespace GALMEZA.Vision.ImageProcessing
             }
 
             var d = paramList[0].Value.Parse<int>();
-            var sigma1 = paramList[1].Value.Parse<double>();
-            var sigma2 = paramList[2].Value.Parse<double>();
+            var sigmaColor = paramList[1].Value.Parse<double>();
+            var sigmaSpace = paramList[2].Value.Parse<double>();
 
-            return sourceImage.ImageDenoiseBilateralFilter(d, sigma1, sigma2);
+            return sourceImage.ImageDenoiseBilateralFilter(d, sigmaColor, sigmaSpace);
         }
 
         static Image<TColor, TDepth> Denoise<TColor, TDepth>(Image<TColor, TDepth> sourceImage, List<PreprocessParamValue> paramList)
             where TColor : struct, IColor
             where TDepth : new()
         {
-            var value = paramList[0].Value.Parse<int>();
+            var kernelSize = paramList[0].Value.Parse<int>();
             var filter = EnumUtilities.ParseEnum<BlurFilterIntensity>(paramList[1].Value);
 
-            return DenoiseImage(sourceImage, filter, value);
+            return DenoiseImage(sourceImage, filter, kernelSize);
         }
 
         static Image<TColor, TDepth> DenoiseImage<TColor, TDepth>(Image<TColor, TDepth> sourceImage, BlurFilterIntensity filter, int kernelSize)

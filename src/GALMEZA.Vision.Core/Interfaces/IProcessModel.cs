@@ -15,7 +15,7 @@ namespace GALMEZA.Vision.Core.Interfaces
         ProcessImageType ProcessBitmapType { get; }
 
         /// <summary>Chooses which image of the bitmap set <see cref="IPreprocessModel.Bitmap"/> returns.</summary>
-        void SetBitmapType(ProcessImageType index);
+        void SetBitmapType(ProcessImageType imageType);
 
         /// <summary>Makes <see cref="IPreprocessModel.Bitmap"/> return the given image.</summary>
         void SetCurrentBitmap(Bitmap bitmap);

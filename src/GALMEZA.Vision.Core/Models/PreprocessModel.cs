@@ -54,7 +54,7 @@ namespace GALMEZA.Vision.Core.Models
             Roi = roi ?? new RoiData(other.Roi);
         }
 
-        public void SetBitmapType(ProcessImageType index) => ProcessBitmapType = index;
+        public void SetBitmapType(ProcessImageType imageType) => ProcessBitmapType = imageType;
 
         public void SetCurrentBitmap(Bitmap bitmap) => _currentBitmap = bitmap;
 

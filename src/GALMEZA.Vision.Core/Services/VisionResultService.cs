@@ -167,7 +167,7 @@ namespace GALMEZA.Vision.Services
 
                 foreach (var rowValue in rowValues)
                 {
-                    rowValue.Deconstruct(out var columnName, out var value);
+                    var (columnName, value) = rowValue;
                     if (!dataTable.Columns.Contains(columnName))
                     {
                         dataTable.Columns.Add(new DataColumn(columnName)

@@ -44,11 +44,11 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
             var minLineLength = parameters.MinLineLength;
             var maxLineGap = parameters.MaxGapBetweenLines;
 
-            GALMEZAImaging.DetectLinesProbabilistic<TColor, TDepth>(source, Color.Red, out var result_p, rho, theta, intThreshold, minLineLength, maxLineGap, 1, 20);
+            GALMEZAImaging.DetectLinesProbabilistic<TColor, TDepth>(source, Color.Red, out var detectedLines, rho, theta, intThreshold, minLineLength, maxLineGap, 1, 20);
 
-            if (result_p.Count < 2)
+            if (detectedLines.Count < 2)
             {
-                throw new InvalidOperationException($"Two lines are needed to get the pointer center. Lines found: {result_p.Count}, apply proper line threshold to define a line.");
+                throw new InvalidOperationException($"Two lines are needed to get the pointer center. Lines found: {detectedLines.Count}, apply proper line threshold to define a line.");
             }
 
             List<LineSegmentDefinition> firstSideLines = new List<LineSegmentDefinition>();
@@ -56,7 +56,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
             List<LineSegment2D> computedLines = new List<LineSegment2D>();
 
             //discriminate lines
-            if (result_p[0].BlobInfo is LineInfo lineBlobInfo)
+            if (detectedLines[0].BlobInfo is LineInfo lineBlobInfo)
             {
                 var firstSideLine = lineBlobInfo.ToLineSegment2D();
                 firstSideLines.Add(new LineSegmentDefinition(firstSideLine.ToLineSegment()));
@@ -66,9 +66,9 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
                 throw new InvalidOperationException("Blob info does not contain valid line information.");
             }
 
-            for (var i = 1; i < result_p.Count; i++)
+            for (var i = 1; i < detectedLines.Count; i++)
             {
-                if (result_p[i].BlobInfo is LineInfo lineBlobInfoN)
+                if (detectedLines[i].BlobInfo is LineInfo lineBlobInfoN)
                 {
                     var newLine = new LineSegment(lineBlobInfoN.P1, lineBlobInfoN.P2);
                     if (!AreComplementaryLines(firstSideLines[0].LineSegment, newLine, minPointerWidth))
@@ -84,7 +84,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
 
             if (firstSideLines.Count == 0 || secondSideLines.Count == 0)
             {
-                throw new InvalidOperationException($"Could not get a valid line for each pointer side (2). Results extracted from hough algorithm: {result_p.Count}.");
+                throw new InvalidOperationException($"Could not get a valid line for each pointer side (2). Results extracted from hough algorithm: {detectedLines.Count}.");
             }
 
             // get mean line for each side
@@ -145,7 +145,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
 
         private static ILineSegment GetPointerCentralizedLine(LineSegment2D line1, LineSegment2D line2)
         {
-            var lines = new List<Point>
+            var corners = new List<Point>
             {
                 line1.P1,line1.P2,line2.P1,line2.P2
             };
@@ -157,7 +157,7 @@ namespace GALMEZA.Vision.ImageProcessing.Helpers
                 return GeometryUtilities.GetCentralizedLine(line1.ToLineSegment(), line2.ToLineSegment());
             }
 
-            if (!GeometryUtilities.IsPointInPolygon(lines.ToFloatPoints().ToList(), intersection.Value))
+            if (!GeometryUtilities.IsPointInPolygon(corners.ToFloatPoints().ToList(), intersection.Value))
             {
                 return GeometryUtilities.GetCentralizedLine(line1.ToLineSegment(), line2.ToLineSegment());
             }

@@ -96,7 +96,7 @@ namespace GALMEZA.Vision.ImageProcessing
         {
             base.Initialize(processModel, vObjectManager);
             _processRoiCondition = Parameters.DisplayLines ?
-                DataOutsideRoiCondition.Show : ((IPreprocessModel)processModel).Roi.MaskApplication;
+                DataOutsideRoiCondition.Show : processModel.Roi.MaskApplication;
         }
 
         /// <inheritdoc/>
@@ -219,10 +219,10 @@ namespace GALMEZA.Vision.ImageProcessing
         private static MisalignmentAngleResults CalculateMisalignmentAngle(LineSegment2D pointerLineFound,
             LineSegment2D previousPointerLine, Point chapletFigureCenter)
         {
-            MisalignmentAngleCalculator mac = new(previousPointerLine,
+            MisalignmentAngleCalculator calculator = new(previousPointerLine,
                                             pointerLineFound, chapletFigureCenter);
 
-            return mac.Compute();
+            return calculator.Compute();
         }
 
         private static List<VisionObject> GenerateVisionObjects(MisalignmentAngleResults results)

@@ -110,7 +110,7 @@ namespace GALMEZA.Vision.ImageProcessing
             return processModel.Preprocesses.Where(p => p.PreprocessMethod.Type.Equals(preprocessType));
         }
 
-        protected static PreprocessParamValue GetProcessParamValueObj(Preprocess preprocess, string paramName)
+        protected static PreprocessParamValue GetPreprocessParamValueObj(Preprocess preprocess, string paramName)
         {
             if (preprocess == null)
                 throw new ArgumentNullException(nameof(preprocess));
@@ -120,12 +120,12 @@ namespace GALMEZA.Vision.ImageProcessing
             return preprocess.PreprocessParamValues.FirstOrDefault(p => p.ParameterKey.Name.Equals(paramName, StringComparison.Ordinal));
         }
 
-        protected static TValue GetProcessParamValue<TValue>(Preprocess preprocess, string paramName)
+        protected static TValue GetPreprocessParamValue<TValue>(Preprocess preprocess, string paramName)
         {
             if (preprocess == null)
                 throw new ArgumentNullException(nameof(preprocess));
 
-            var ppValue = GetProcessParamValueObj(preprocess, paramName);
+            var ppValue = GetPreprocessParamValueObj(preprocess, paramName);
 
             if (ppValue == null)
                 throw new InvalidOperationException($"Could not find preprocess param value with name '{paramName}' for preprocess of type {preprocess.PreprocessMethod?.Type}.");
@@ -167,7 +167,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
             foreach (var preprocess in imagePreprocesses)
             {
-                if (GetProcessParamValue<MorphologicalOperations>(preprocess, "operation").Equals(operation))
+                if (GetPreprocessParamValue<MorphologicalOperations>(preprocess, "operation").Equals(operation))
                     return true;
             }
 

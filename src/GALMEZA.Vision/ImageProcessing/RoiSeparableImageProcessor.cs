@@ -73,17 +73,17 @@ namespace GALMEZA.Vision.ImageProcessing
                 throw new InvalidOperationException("Text process only allows one process result.");
             }
 
-            var cast = resImage.Convert<Bgr, Byte>();
+            var bgrImage = resImage.Convert<Bgr, Byte>();
             if (procResults.Count == 1)
             {
                 var procResult = procResults.FirstOrDefault();
                 procResult.Objects = visionObjects.ToList();
-                procResult.Image = cast;
+                procResult.Image = bgrImage;
                 return procResult;
             }
             else
             {
-                return new MultipleProcessResult(procResults.Cast<IProcessResult>()) { Objects = visionObjects.ToList(), Image = cast };
+                return new MultipleProcessResult(procResults.Cast<IProcessResult>()) { Objects = visionObjects.ToList(), Image = bgrImage };
             }
         }
 
@@ -149,8 +149,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
             var wholeImageRoi = new ImageRoiModel<TColorIn, TDepthIn>(null, sourceImg);
             var wholeTemplateRoi = new ImageRoiModel<TColorIn, TDepthIn>(null, templateRoi);
-            var singleRoiRes = RoiSeparableMethodProcess(processModel, wholeImageRoi, parameters, wholeTemplateRoi, out visionObjects);
-            return singleRoiRes;
+            return RoiSeparableMethodProcess(processModel, wholeImageRoi, parameters, wholeTemplateRoi, out visionObjects);
         }
 
         /// <summary>
@@ -162,7 +161,6 @@ namespace GALMEZA.Vision.ImageProcessing
             visionObjContainers = new VisionObjectSets();
             Size originalImageSize = processModel.Bitmap.Size;
             Point offset = processModel.Roi.Offset;
-            int rotation = processModel.Roi.Rotation;
             List<ICroppedRoiModel<TColorIn, TDepthIn>> roiImageModels = new List<ICroppedRoiModel<TColorIn, TDepthIn>>();
 
             List<TProcessResultRoi> roiResults = new List<TProcessResultRoi>();
@@ -197,9 +195,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
                 roiResults.Add(roiResult);
 
-                var cast = roiResult.Image.Convert<TColorIn, TDepthIn>();
-
-                roiImageModels.Add(new CroppedRoiModel<TColorIn, TDepthIn>(cast, roi, originalImageSize, offset));
+                roiImageModels.Add(new CroppedRoiModel<TColorIn, TDepthIn>(roiResult.Image.Convert<TColorIn, TDepthIn>(), roi, originalImageSize, offset));
             }
 
             resImage = BitmapMergeUtilities.MergeProcessedRoiResultsImage(roiImageModels, processModel.Roi.MaskApplication, source).Convert<TColorOut, TDepthOut>();
@@ -220,9 +216,8 @@ namespace GALMEZA.Vision.ImageProcessing
                 throw new ArgumentNullException(nameof(processModel));
             }
 
-            var oldProcessType = processModel.ProcessBitmapType;
-            var offsetBeforeTemplate = processModel.Roi.Offset;
-            var oldProcessTypeParam = processModel.ProcessType;
+            var oldBitmapType = processModel.ProcessBitmapType;
+            var processType = processModel.ProcessType;
 
             templateRoi = null;
             try
@@ -234,10 +229,10 @@ namespace GALMEZA.Vision.ImageProcessing
                     return PreprocessImageWhenAllowed(processModel, processModel.Bitmap.ToImage<TColorIn, TDepthIn>());
                 }
 
-                var roiDef = ProcessRoiUtilities.GetTemplateRoiDefinition(roi, oldProcessTypeParam) as RectangularRoiDefinition;
+                var roiDef = ProcessRoiUtilities.GetTemplateRoiDefinition(roi, processType) as RectangularRoiDefinition;
                 if (roiDef == null)
                 {
-                    throw new InvalidOperationException($"Template roi not found for process with type '{oldProcessTypeParam}'.");
+                    throw new InvalidOperationException($"Template roi not found for process with type '{processType}'.");
                 }
 
                 templateRoi = roiDef;
@@ -245,12 +240,11 @@ namespace GALMEZA.Vision.ImageProcessing
                 using ImageRoiManager<TColorIn, TDepthIn> roiManager = new ImageRoiManager<TColorIn, TDepthIn>(processModel.Bitmap, true);
                 roiManager.SetNewRoi(templateRoi);
 
-                Image<TColorIn, TDepthIn> preprocessedTemplateImg = roiManager.GetRoiOnlyCopy();
-                return PreprocessImageWhenAllowed(processModel, preprocessedTemplateImg);
+                return PreprocessImageWhenAllowed(processModel, roiManager.GetRoiOnlyCopy());
             }
             finally
             {
-                processModel.SetBitmapType(oldProcessType);
+                processModel.SetBitmapType(oldBitmapType);
             }
         }
     }

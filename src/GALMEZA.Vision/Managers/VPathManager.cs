@@ -143,14 +143,14 @@ namespace GALMEZA.Vision.Managers
         /// Writes the reference of the process (its in-memory reference, else the file at its explicit reference path)
         /// as the reference image of every existing directory of the process, final and temporal.
         /// </summary>
-        public void UpdatePathsOnReference(Vprocess processWreference)
+        public void UpdatePathsOnReference(Vprocess processWithReference)
         {
-            using var reference = processWreference.ReferenceBitmap is { } inMemory ? new Bitmap(inMemory) : LoadBitmap(processWreference.ExplicitReferencePath);
+            using var reference = processWithReference.ReferenceBitmap is { } inMemory ? new Bitmap(inMemory) : LoadBitmap(processWithReference.ExplicitReferencePath);
             if (reference is null)
                 return;
 
-            foreach (var temporal in FinalAndTemporal.Where(t => Directory.Exists(GetTreeGroupableDirectory(processWreference, t))))
-                reference.Save(GetImagePath(processWreference, ProcessImageType.Reference, false, null, temporal), ImageFormat.Bmp);
+            foreach (var temporal in FinalAndTemporal.Where(t => Directory.Exists(GetTreeGroupableDirectory(processWithReference, t))))
+                reference.Save(GetImagePath(processWithReference, ProcessImageType.Reference, false, null, temporal), ImageFormat.Bmp);
         }
 
         private static string NestDirectoryName(int nest) => $"Nest{nest}";

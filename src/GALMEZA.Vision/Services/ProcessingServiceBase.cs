@@ -104,8 +104,8 @@ namespace GALMEZA.Vision.Services
             try
             {
                 using var bitmapSet = this.PathManagerService.Manager.GetBitmapSet(vstep, imageType, nest, runMode == ProcessingServiceRunMode.Run, cameraCapture);
-                var bitmap = await ProcessVstepAsyncNoMutex(runParams, bitmapSet, cropMode, explicitRoiOffset);
-                return bitmap is null ? false : bitmap.ProcessResult.Judge();
+                var detection = await ProcessVstepAsyncNoMutex(runParams, bitmapSet, cropMode, explicitRoiOffset);
+                return detection is null ? false : detection.ProcessResult.Judge();
             }
             catch (Exception)
             {
@@ -147,12 +147,10 @@ namespace GALMEZA.Vision.Services
 
         private async Task<ProcessingResult> ProcessVstepAsyncNoMutex(VisionProcessingParams runParams, ProcessBitmapSet bitmapSet, DataOutsideRoiCondition cropMode, FiducialOffset explicitRoiOffset = null)
         {
-            var (vstep, imageType, nest, runMode, applyPreprocessing) = runParams;
-            var imageCrop = imageType != ProcessImageType.Merge;
-            DeleteOutOfBoundsZones(vstep, bitmapSet, imageCrop);
+            var (vstep, imageType, _, runMode, applyPreprocessing) = runParams;
+            DeleteOutOfBoundsZones(vstep, bitmapSet, imageType != ProcessImageType.Merge);
 
-            var detection = await GetProcessedResultAsync(vstep, bitmapSet, imageType, runMode, this.VisionObjectManager, explicitRoiOffset, cropMode, applyPreprocessing);
-            return detection;
+            return await GetProcessedResultAsync(vstep, bitmapSet, imageType, runMode, this.VisionObjectManager, explicitRoiOffset, cropMode, applyPreprocessing);
         }
 
         protected bool? RunNonReportableStepBase(VisionProcessingParams runParams, Bitmap cameraCapture = null, FiducialOffset explicitRoiOffset = null, DataOutsideRoiCondition cropMode = DataOutsideRoiCondition.Discard)

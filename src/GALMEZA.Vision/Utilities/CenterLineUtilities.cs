@@ -63,16 +63,16 @@ namespace GALMEZA.Vision.Utilities
             var mainLineSideOne = GeometryUtilities.GetAverageSimilarLine(linesSideOne.Select(l => l.Definition));
             var mainLineSideTwo = GeometryUtilities.GetAverageSimilarLine(linesSideTwo.Select(l => l.Definition));
 
-            LineSegmentDefinition sideTwoMaxSizeLine = linesSideOne.MaxBy(l => l.LineSegment.Length);
-            LineSegmentDefinition sideOneMaxSizeLine = linesSideTwo.MaxBy(l => l.LineSegment.Length);
+            LineSegmentDefinition sideOneMaxSizeLine = linesSideOne.MaxBy(l => l.LineSegment.Length);
+            LineSegmentDefinition sideTwoMaxSizeLine = linesSideTwo.MaxBy(l => l.LineSegment.Length);
 
-            linesSideAverage.Add(GetAdaptedLine(sideTwoMaxSizeLine.LineSegment, mainLineSideOne, minYvalue: 0, maxYValue: source.Height));
-            linesSideAverage.Add(GetAdaptedLine(sideOneMaxSizeLine.LineSegment, mainLineSideTwo, minYvalue: 0, maxYValue: source.Height));
+            linesSideAverage.Add(GetAdaptedLine(sideOneMaxSizeLine.LineSegment, mainLineSideOne, minYvalue: 0, maxYValue: source.Height));
+            linesSideAverage.Add(GetAdaptedLine(sideTwoMaxSizeLine.LineSegment, mainLineSideTwo, minYvalue: 0, maxYValue: source.Height));
 
             var pointerCenterLine = GetPointerCentralizedLine(linesSideAverage[0], linesSideAverage[1]);
 
             var sourceClone = source.Clone();
-            DrawCenterLine(ref sourceClone, pointerCenterLine, sideTwoMaxSizeLine.LineSegment, mainLineSideOne, sideOneMaxSizeLine.LineSegment, mainLineSideTwo);
+            DrawCenterLine(ref sourceClone, pointerCenterLine, sideOneMaxSizeLine.LineSegment, mainLineSideOne, sideTwoMaxSizeLine.LineSegment, mainLineSideTwo);
 
             result = sourceClone;
 
@@ -103,7 +103,7 @@ namespace GALMEZA.Vision.Utilities
 
         private static LineSegment2D GetAdaptedLine(ILineSegment oldLine, LineDefinition adaptedDefinition, int? initialXvalue = null, int? finalXvalue = null, int? minYvalue = null, int? maxYValue = null)
         {
-            if (adaptedDefinition == null) throw new ArgumentNullException(nameof(adaptedDefinition));;
+            if (adaptedDefinition == null) throw new ArgumentNullException(nameof(adaptedDefinition));
 
             var initialXPoint = initialXvalue ?? oldLine.P1.X;
             var finalXPoint = finalXvalue ?? oldLine.P2.X;
@@ -155,18 +155,18 @@ namespace GALMEZA.Vision.Utilities
             double minDistanceAllowed)
         {
             LineDefinition l1Def = new LineDefinition(line1.P1, line1.P2);
-            LineDefinition l1Def2 = new LineDefinition(line2.P1, line2.P2);
+            LineDefinition l2Def = new LineDefinition(line2.P1, line2.P2);
 
-            if (l1Def.IsVerticalLine && l1Def2.IsVerticalLine)
+            if (l1Def.IsVerticalLine && l2Def.IsVerticalLine)
             {
-                ValidateDistance(l1Def.XIntercept.Value, l1Def2.XIntercept.Value, minDistanceAllowed);
+                ValidateDistance(l1Def.XIntercept.Value, l2Def.XIntercept.Value, minDistanceAllowed);
             }
-            else if (l1Def.IsHorizontalLine && l1Def2.IsHorizontalLine)
+            else if (l1Def.IsHorizontalLine && l2Def.IsHorizontalLine)
             {
-                ValidateDistance(l1Def.YIntercept.Value, l1Def2.YIntercept.Value, minDistanceAllowed);
+                ValidateDistance(l1Def.YIntercept.Value, l2Def.YIntercept.Value, minDistanceAllowed);
             }
-            else if ((l1Def.IsHorizontalLine && l1Def2.IsVerticalLine) ||
-                     (l1Def.IsVerticalLine && l1Def2.IsHorizontalLine))
+            else if ((l1Def.IsHorizontalLine && l2Def.IsVerticalLine) ||
+                     (l1Def.IsVerticalLine && l2Def.IsHorizontalLine))
             {
                 throw new InvalidOperationException("Lines are perpendicular.");
             }
@@ -176,9 +176,9 @@ namespace GALMEZA.Vision.Utilities
                 if (!IsValidDistance(l1Def.XIntercept.Value, line2.P1.X, minDistanceAllowed) && !IsValidDistance(l1Def.XIntercept.Value, line2.P2.X, minDistanceAllowed))
                     throw new InvalidOperationException($"Distances between corner lines are too short. Min distance allowed: {minDistanceAllowed}");
             }
-            else if (l1Def2.IsVerticalLine)
+            else if (l2Def.IsVerticalLine)
             {
-                if (!IsValidDistance(l1Def2.XIntercept.Value, line1.P1.X, minDistanceAllowed) && !IsValidDistance(l1Def2.XIntercept.Value, line1.P2.X, minDistanceAllowed))
+                if (!IsValidDistance(l2Def.XIntercept.Value, line1.P1.X, minDistanceAllowed) && !IsValidDistance(l2Def.XIntercept.Value, line1.P2.X, minDistanceAllowed))
                     throw new InvalidOperationException($"Distances between corner lines are too short. Min distance allowed: {minDistanceAllowed}");
             }
             else
@@ -189,13 +189,13 @@ namespace GALMEZA.Vision.Utilities
                 {
                     var mid = (maxSizeLine.P1.X + maxSizeLine.P2.X) / 2;
                     intercept1 = l1Def.GetYValue(mid);
-                    intercept2 = l1Def2.GetYValue(mid);
+                    intercept2 = l2Def.GetYValue(mid);
                 }
                 else
                 {
                     var mid = (maxSizeLine.P1.Y + maxSizeLine.P2.Y) / 2;
                     intercept1 = l1Def.GetXValue(mid);
-                    intercept2 = l1Def2.GetXValue(mid);
+                    intercept2 = l2Def.GetXValue(mid);
                 }
 
                 ValidateDistance(intercept1, intercept2, minDistanceAllowed);

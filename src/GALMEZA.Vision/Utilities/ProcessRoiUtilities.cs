@@ -28,24 +28,24 @@ public static class ProcessRoiUtilities
         where TColor : struct, IColor
         where TDepth : new()
     {
-        var model = ((IPreprocessShallowCloneable)processModel).GetShallowCopy(new RoiData(processModel.Roi) { Offset = Point.Empty, Rotation = 0 }) as IProcessModel;
-        model.SetBitmapType(index: ProcessImageType.ImageTypeOriginal);
+        var model = processModel.GetShallowCopy(new RoiData(processModel.Roi) { Offset = Point.Empty, Rotation = 0 }) as IProcessModel;
+        model.SetBitmapType(imageType: ProcessImageType.ImageTypeOriginal);
 
         ProcessType type = model.ProcessType;
 
         if (!type.IsDualSearchZoneProcess())
             return null;
 
-        IRoiDefinition actRoi = GetTemplateRoiDefinition(declaredRoi: model.Roi.Definitions.FirstOrDefault(), type);
+        IRoiDefinition templateRoi = GetTemplateRoiDefinition(declaredRoi: model.Roi.Definitions.FirstOrDefault(), type);
 
-        var manager = new ImageRoiManager<TColor, TDepth>(image: GetPreprocessedImage<TColor, TDepth>(model, actRoi), actRoi);
+        var manager = new ImageRoiManager<TColor, TDepth>(image: GetPreprocessedImage<TColor, TDepth>(model, templateRoi), templateRoi);
 
         return manager.GetImageCopy(DataOutsideRoiCondition.KeepOriginal);
     }
 
     public static ImageRoiManager<Bgr, byte> GetProcessableImgManager(IProcessModel processModel)
     {
-        var model = ((IPreprocessShallowCloneable)processModel).GetShallowCopy() as IProcessModel;
+        var model = processModel.GetShallowCopy() as IProcessModel;
         IRoiDefinition procRoi = GetProcessableRoiDefinition(declaredRoi: model.Roi.Definitions.FirstOrDefault(), type: model.ProcessType);
         return new ImageRoiManager<Bgr, byte>(image: GetPreprocessedImage<Bgr, byte>(model, procRoi), roi: procRoi, offset: model.Roi.Offset);
     }
@@ -59,7 +59,7 @@ public static class ProcessRoiUtilities
         where TColor : struct, IColor
         where TDepth : new()
     {
-        var model = ((IPreprocessShallowCloneable)processModel).GetShallowCopy(new RoiData(existingData: processModel.Roi)) as IPreprocessModel;
+        var model = processModel.GetShallowCopy(new RoiData(existingData: processModel.Roi));
 
         if (!processModel.ApplyPreprocessing)
             model.Preprocesses = new List<Preprocess>();

@@ -125,7 +125,6 @@ public static class VisionObjectUtilities
                 continue;
             }
 
-            IEnumerable<OrderableVisionObj> ordered;
             switch (mode)
             {
                 case BlobCountSweepMode.TopToBottom:
@@ -142,8 +141,7 @@ public static class VisionObjectUtilities
                     throw new InvalidOperationException($"Direction '{mode}' is not valid.");
             }
 
-            ordered = collection;
-            sortedVObjs.AddRange(ordered.Select(s => s.Owner));
+            sortedVObjs.AddRange(collection.Select(s => s.Owner));
             sortedVObjs.Add(orderableVObj.Owner);
             foreach(var x in itemsToOrder)
             {
@@ -165,18 +163,18 @@ public static class VisionObjectUtilities
 
         while (objsCopy.Any())
         {
-            var closerToPoint =
+            var closestToPoint =
                 objsCopy.MinBy(
                     x => GeometryUtilities.GetDistanceBetweenPoints(
                             currentPoint.ToFloatPoint(),
                             x.BlobInfo.Center.ToFloatPoint()));
 
-            reArrangedObjs.Add(closerToPoint);
-            objsCopy.Remove(closerToPoint);
+            reArrangedObjs.Add(closestToPoint);
+            objsCopy.Remove(closestToPoint);
 
-            UpdateObjectIndex(closerToPoint, count);
+            UpdateObjectIndex(closestToPoint, count);
 
-            currentPoint = closerToPoint.BlobInfo.Center;
+            currentPoint = closestToPoint.BlobInfo.Center;
             count++;
         }
 

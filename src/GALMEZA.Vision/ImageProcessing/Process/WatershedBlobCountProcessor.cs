@@ -29,17 +29,12 @@ namespace GALMEZA.Vision.ImageProcessing.Process
                 throw new ArgumentNullException(nameof(parameters));
             }
 
-            int _KernelSize = parameters.KernelSize;
-            bool _Binarize = parameters.Binarize;
-            bool _InvertValues = parameters.InvertValues;
-            int _PreProcessIterations = parameters.PreprocessIterations;
-
             return GALMEZAImaging.Watershed(source,
                                          out detectedBlobs,
-                                         _KernelSize,
-                                         _Binarize,
-                                         _InvertValues,
-                                         _PreProcessIterations);
+                                         parameters.KernelSize,
+                                         parameters.Binarize,
+                                         parameters.InvertValues,
+                                         parameters.PreprocessIterations);
         }
     }
 }

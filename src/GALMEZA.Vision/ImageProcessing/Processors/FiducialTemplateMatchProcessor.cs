@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.Versioning;
-using CoreImaging = GALMEZA.Vision.Core.ImageProcessing.GALMEZAImaging;
 using static GALMEZA.Vision.Core.Utilities.ROI.RoiMaskUtilities;
 
 namespace GALMEZA.Vision.ImageProcessing
@@ -70,7 +69,7 @@ namespace GALMEZA.Vision.ImageProcessing
             }
             templateRectangles.ForEach(b => { b.Name += "_reference"; });
             templateRegisterSet = visionObjectSet.RegisterRange(templateRectangles, templateRoiDefinition);
-            var (templateRotations, templateRotationInfoStdDev) = GetRotationStats(templateRegisterSet.OffsetedObjects);
+            var (templateMeanRotation, templateRotationInfoStdDev) = GetRotationStats(templateRegisterSet.OffsetedObjects);
             if (templateRotationInfoStdDev > MaxAllowedRotationStdDev)
             {
                 var largeImageMarked = template.Clone();
@@ -98,7 +97,7 @@ namespace GALMEZA.Vision.ImageProcessing
             sourceRectangles.ForEach(b => { b.AddOffset(unrotatedTemplateInfo.TopLeft); });
             sourceRectangles.ForEach(b => { b.Name += "_capture"; });
             var sourceRegisterSet = visionObjectSet.RegisterRange(sourceRectangles, sourceRoiDefinition);
-            var (sourceRotations, sourceRotationInfoStdDev) = GetRotationStats(sourceRegisterSet.OffsetedObjects);
+            var (sourceMeanRotation, sourceRotationInfoStdDev) = GetRotationStats(sourceRegisterSet.OffsetedObjects);
             if (sourceRotationInfoStdDev > MaxAllowedRotationStdDev)
             {
                 var largeImageMarked = source.Clone();
@@ -110,7 +109,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 };
             }
 
-            var rotation = Math.Round(sourceRotations - templateRotations);
+            var rotation = Math.Round(sourceMeanRotation - templateMeanRotation);
             if (Math.Abs(rotation) < MinAllowedRotation)
                 return new ProcessFiducialAngledResult(candidateSourceInfo, unrotatedResultOffset)
                 {
@@ -130,7 +129,7 @@ namespace GALMEZA.Vision.ImageProcessing
             }
 
             // Rotated match.
-            var imageRotated = CoreImaging.ImageRotation(Source, rotation);
+            var imageRotated = GALMEZAImaging.ImageRotation(Source, rotation);
             var rotatedSourceRoiImage = GetRoiOffsetedPreprocessedImage(ProcessModel, sourceRoiDefinition, null, DataOutsideRoiCondition.FILL_BLACK, imageRotated);
             var rotatedTemplateResult = GetTemplateMatchResult(rotatedSourceRoiImage, parameters, template, out var rotatedTemplateObj, "rotated");
             var rotatedTemplateRegisterSet = visionObjectSet.Register(rotatedTemplateObj, sourceRoiDefinition);

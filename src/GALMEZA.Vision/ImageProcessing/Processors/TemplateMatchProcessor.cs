@@ -21,10 +21,10 @@ namespace GALMEZA.Vision.ImageProcessing
         {
             visionObjects = new VisionObjectSets();
             var image = sourceModel.Image;
-            var image_template = templateModel?.Image;
-            if (image_template is null)
+            var templateImage = templateModel?.Image;
+            if (templateImage is null)
                 throw new InvalidOperationException("Template image is null.");
-            var result = GetTemplateMatch(image, parameters, image_template, out var templateMatchObj);
+            var result = GetTemplateMatch(image, parameters, templateImage, out var templateMatchObj);
             if (processModel.Roi.Definitions.Count > 1)
                 templateMatchObj.Name += $"_{processModel.Roi.Definitions.IndexOf(sourceModel.Roi)}";
             visionObjects.Register(templateMatchObj, sourceModel.Roi);

@@ -167,8 +167,8 @@ namespace GALMEZA.Vision.Interfaces.Managers
         /// <summary>
         /// Updates the directory of vision process that depends on the reference by changing it to the given process.
         /// </summary>
-        /// <param name="processWreference"> The process to be used as the reference.</param>
-        void UpdatePathsOnReference(Vprocess processWreference);
+        /// <param name="processWithReference"> The process to be used as the reference.</param>
+        void UpdatePathsOnReference(Vprocess processWithReference);
         #endregion
     }
 }

@@ -30,11 +30,11 @@ namespace GALMEZA.Vision.Models.ProcessResults
 
 			if (results.Any())
 			{
-				var allDistinctTypes = results.Select(r => r.JudgeType).Distinct().Count();
+				var distinctTypeCount = results.Select(r => r.JudgeType).Distinct().Count();
 
-				if (allDistinctTypes > 1)
+				if (distinctTypeCount > 1)
 				{
-					throw new ArgumentException($"More than one judge type is not allowed. Count: {allDistinctTypes}");
+					throw new ArgumentException($"More than one judge type is not allowed. Count: {distinctTypeCount}");
 				}
 			}
 			Results = results.ToList();

@@ -40,8 +40,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
             {
                 return false;
             }
-            var tValue = (T) context;
-            return Value.Equals(tValue);
+            return Value.Equals((T) context);
         }
 
         public JudgeResult DetailedJudge()
@@ -55,8 +54,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
             {
                 return new JudgeResult(false, "Context is null.", Value);
             }
-            var tValue = (T) context;
-            return new JudgeResult(Judge(tValue), GetJudgeDetails(context), Value);
+            return new JudgeResult(Judge((T) context), GetJudgeDetails(context), Value);
         }
 
         private string GetJudgeDetails(object context = null)

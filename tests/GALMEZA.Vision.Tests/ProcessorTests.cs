@@ -19,9 +19,7 @@ using Rect = OpenCvSharp.Rect;
 
 namespace GALMEZA.Vision.Tests
 {
-    /// <summary>Each process type run through the factory on drawn images. In the Settings collection, as the tests that save
-    /// PNG files: libgdiplus corrupts its heap when it saves one while other threads use it.</summary>
-    [Collection("Settings")]
+    /// <summary>Each process type run through the factory on drawn images.</summary>
     public class ProcessorTests
     {
         [Fact]

@@ -43,13 +43,13 @@ namespace GALMEZA.Vision.Core.ImageProcessing
                 => image.Map((s, d) => Cv2.Flip(s, d, FlipMode.XY));
 
             /// <summary>Measures the skew of the foreground (the minority side of Otsu, or Canny edges between the two thresholds
-            /// when <paramref name="useCannyEdgeDetector"/> and a lower threshold is given) and rotates it straight.
+            /// when a lower threshold is given) and rotates it straight.
             /// <paramref name="skewAngle"/> is the skew found, counter-clockwise positive.</summary>
-            public Image<TColor, TDepth> ApplySkewCorrection(out double skewAngle, bool useCannyEdgeDetector, int? cannyLowerThreshold, int cannyHigherThreshold)
+            public Image<TColor, TDepth> ApplySkewCorrection(out double skewAngle, int? cannyLowerThreshold, int cannyHigherThreshold)
             {
                 using var gray = GrayMat(image);
                 using var foreground = new Mat();
-                if (useCannyEdgeDetector && cannyLowerThreshold is int lower)
+                if (cannyLowerThreshold is int lower)
                 {
                     Cv2.Canny(gray, foreground, lower, cannyHigherThreshold);
                 }

@@ -974,7 +974,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
             int? cannyLowerThreshold = useCannyEdgeDetector ? customCannyLowerThreshold : null;
 
-            sourceImage = sourceImage.ApplySkewCorrection(out double skewAngle, useCannyEdgeDetector, cannyLowerThreshold, customCannyHigherThreshold);
+            sourceImage = sourceImage.ApplySkewCorrection(out double skewAngle, cannyLowerThreshold, customCannyHigherThreshold);
 
             return sourceImage;
         }

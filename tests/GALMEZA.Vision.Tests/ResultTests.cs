@@ -55,7 +55,10 @@ namespace GALMEZA.Vision.Tests
         [Fact]
         public void Results_JudgeOnBothSidesOfTheirRule()
         {
-            Assert.False(new ProcessRangeResult<int>(3, 1, 2).Judge());
+            var reversed = new ProcessRangeResult<int>(3, 1, 2);
+            Assert.False(reversed.Judge());
+            reversed.ChangeRange(1, 3);
+            Assert.Equal((1, 3, true), (reversed.Min, reversed.Max, reversed.Judge()));
 
             var text = new ProcessStringResult("Lot 42", "lot 42", false);
             Assert.False(text.Judge());
@@ -63,7 +66,10 @@ namespace GALMEZA.Vision.Tests
             Assert.True(text.Judge());
             var regex = new ProcessStringResult("Lot 42", @"^Lot \d+$", true);
             Assert.True(regex.Judge());
-            Assert.False(new ProcessStringResult("Lot X", @"^Lot \d+$", true).Judge());
+            var lot = new ProcessStringResult("Lot X", @"^Lot \d+$", true);
+            Assert.False(lot.Judge());
+            lot.SetMin(@"^Lot \w$");
+            Assert.True(lot.Judge());
 
             var expected = new HSV { Hue = 60, Saturation = 200, Value = 200, HueLowerOffset = 10, HueUpperOffset = 10, SaturationLowerOffset = 50, SaturationUpperOffset = 55, ValueLowerOffset = 50, ValueUpperOffset = 55 };
             Assert.True(new ProcessColorResult(expected, new HSV { Hue = 70, Saturation = 150, Value = 255 }).Judge());
@@ -78,6 +84,7 @@ namespace GALMEZA.Vision.Tests
             Assert.False(ProcessLineResult.CreateInvalidLineResult(null).Judge());
             Assert.True(new ProcessImmutableResult<string>("A", "A").Judge());
             Assert.False(new ProcessImmutableResult<string>("A", "B").Judge());
+            Assert.Equal(new JudgeResult(false, "Expected: C, Received: A.", "A"), new ProcessImmutableResult<string>("A", "B").DetailedJudge("C"));
             Assert.True(new PassProcessResult().Judge());
             Assert.False(new FailProcessResult(null, null, "broken").Judge());
 

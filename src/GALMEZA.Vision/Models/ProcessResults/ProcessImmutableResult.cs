@@ -59,7 +59,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
 
         private string GetJudgeDetails(object context = null)
         {
-            return $"Expected: {CompareValue}, Received: {context ?? Value}.";
+            return $"Expected: {context ?? CompareValue}, Received: {Value}.";
         }
 
         public ExecutionResult ToExecutionResult()

@@ -82,12 +82,12 @@ namespace GALMEZA.Vision.Models.ProcessResults
 
         public void SetMin(object newMin)
         {
-            _range.Min = (T)newMin;
+            _range.Min = Min = (T)newMin;
         }
 
         public void SetMax(object newMax)
         {
-            _range.Max = (T)newMax;
+            _range.Max = Max = (T)newMax;
         }
 
         public ExecutionResult ToExecutionResult()

@@ -117,7 +117,7 @@ namespace GALMEZA.Vision.Models.ProcessResults
         public void SetMin(object newMin)
         {
             if (newMin is string value) 
-                Value = value;
+                CompareValue = value;
         }
 
         public void SetMax(object newMax)

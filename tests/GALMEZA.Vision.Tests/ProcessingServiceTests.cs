@@ -10,6 +10,9 @@ using GALMEZA.Vision.Managers;
 using GALMEZA.Vision.Models;
 using GALMEZA.Vision.Services;
 using OpenCvSharp;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using Xunit;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
@@ -137,6 +140,27 @@ namespace GALMEZA.Vision.Tests
             Assert.Null(service.ResultService.Passed);
             Assert.Equal((0, 0), (service.ResultService.PassedCount, service.ResultService.FailedCount));
             Assert.Null(service.LastProcessResult);
+
+            var broken = Inspection(paths, Scene());
+            File.WriteAllText(paths.Manager.GetImagePath(broken.Process, ProcessImageType.Capture, false, 1), "not an image");
+            var errors = new LogEvents();
+            Log.Logger = new LoggerConfiguration().WriteTo.Sink(errors).CreateLogger();
+            try
+            {
+                Assert.False(await service.JudgeAsync(Params(broken)));
+                Assert.False(service.Judge(Params(broken)));
+            }
+            finally
+            {
+                Log.Logger = Serilog.Core.Logger.None;
+            }
+            Assert.All(errors, e => Assert.IsType<ArgumentException>(e.Exception));
+            Assert.Equal(2, errors.Count);
+        }
+
+        private class LogEvents : List<LogEvent>, ILogEventSink
+        {
+            public void Emit(LogEvent logEvent) => Add(logEvent);
         }
 
         [Fact]

@@ -107,8 +107,9 @@ namespace GALMEZA.Vision.Services
                 var detection = await ProcessVstepAsyncNoMutex(runParams, bitmapSet, cropMode, explicitRoiOffset);
                 return detection is null ? false : detection.ProcessResult.Judge();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Serilog.Log.Error(ex, "Could not judge step {Step}", vstep?.Name);
                 return false;
             }
             finally
@@ -165,8 +166,9 @@ namespace GALMEZA.Vision.Services
 
                 return detection is null ? false : detection.ProcessResult.Judge();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Serilog.Log.Error(ex, "Could not judge step {Step}", vstep?.Name);
                 return false;
             }
             finally

@@ -58,7 +58,7 @@ namespace GALMEZA.Vision.ImageProcessing
             var rotation = optionsModel.Roi.Rotation;
             if (Math.Abs(rotation) >= RoiMaskUtilities.MinAllowedRotation)
             {
-                bitmapToProcess = bitmapToProcess.ImageRotation(rotation);
+                using (var unrotated = bitmapToProcess) bitmapToProcess = unrotated.ImageRotation(rotation);
                 using (var imgRoiManager = new ImageRoiManager<TColor, TDepth>(bitmapToProcess))//Rotates bitmap instead of ROIs
                 {
                     foreach (var roi in optionsModel.Roi.Definitions)
@@ -98,6 +98,7 @@ namespace GALMEZA.Vision.ImageProcessing
             finally
             {
                 listWithProcessedChunks.Clear();
+                bitmapToProcess.Dispose();
             }
         }
 
@@ -339,7 +340,7 @@ namespace GALMEZA.Vision.ImageProcessing
             {
                 if (roi != null && operation != BitwiseOperation.LogicalNot && !usePixelValue)
                 {
-                    using (var imgRoiManager = new ImageRoiManager<TColor, TDepth>(new Image<TColor, TDepth>(pathToSecondBitmap), roi, autoCropRotatedRoi: true))
+                    using (var imgRoiManager = new ImageRoiManager<TColor, TDepth>(new Image<TColor, TDepth>(pathToSecondBitmap), roi, isProcessingBuffer: true, autoCropRotatedRoi: true))
                     {
                         newBitmap = imgRoiManager.GetRoiOnlyCopy();
                     }
@@ -393,6 +394,7 @@ namespace GALMEZA.Vision.ImageProcessing
                     throw new InvalidOperationException($"{operation} was not recognized as a BitwiseOperation parameter");
             }
 
+            newBitmap?.Dispose();
             return result;
         }
 

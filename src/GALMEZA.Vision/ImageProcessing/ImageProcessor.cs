@@ -101,7 +101,7 @@ namespace GALMEZA.Vision.ImageProcessing
 
             Source = processModel.Bitmap.ToImage<TColorIn, TDepthIn>();
             if (Math.Abs(ang) >= RoiMaskUtilities.MinAllowedRotation)
-                Source = Source.ImageRotation(ang);
+                using (var unrotated = Source) Source = unrotated.ImageRotation(ang);
 
             Parameters = new TProcessParameters();
             Parameters.LoadFromModel(processModel);

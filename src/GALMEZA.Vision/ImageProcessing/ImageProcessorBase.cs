@@ -72,7 +72,8 @@ namespace GALMEZA.Vision.ImageProcessing
 
             // Prepare the source image.
             Source = processModel.Bitmap.ToImage<TColorIn, TDepthIn>();
-            Source = Math.Abs(angle) < RoiMaskUtilities.MinAllowedRotation ? Source : GALMEZAImaging.ImageRotation(Source, angle);
+            if (Math.Abs(angle) >= RoiMaskUtilities.MinAllowedRotation)
+                using (var unrotated = Source) Source = GALMEZAImaging.ImageRotation(unrotated, angle);
 
             // Store prerequisites.
             ProcessModel = processModel;

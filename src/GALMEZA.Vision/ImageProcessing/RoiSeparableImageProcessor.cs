@@ -198,7 +198,8 @@ namespace GALMEZA.Vision.ImageProcessing
                 roiImageModels.Add(new CroppedRoiModel<TColorIn, TDepthIn>(roiResult.Image.Convert<TColorIn, TDepthIn>(), roi, originalImageSize, offset));
             }
 
-            resImage = BitmapMergeUtilities.MergeProcessedRoiResultsImage(roiImageModels, processModel.Roi.MaskApplication, source).Convert<TColorOut, TDepthOut>();
+            using (var merged = BitmapMergeUtilities.MergeProcessedRoiResultsImage(roiImageModels, processModel.Roi.MaskApplication, source))
+                resImage = merged.Convert<TColorOut, TDepthOut>();
 
             return roiResults;
         }

@@ -56,7 +56,7 @@ namespace GALMEZA.Vision.ImageProcessing
             }
 
             // Evaluate Template rotations.
-            ContourBlobCountProcessor.LocateBlobsThroughContours(template, parameters, out var templateRectangles, true);
+            ContourBlobCountProcessor.LocateBlobsThroughContours(template, parameters, out var templateRectangles, true).Dispose();
             if (templateRectangles.Count == 0)
             {
                 var templateRoiAreaRect = sourceRoiDefinition.GetLocalInternalDefinition();
@@ -76,6 +76,7 @@ namespace GALMEZA.Vision.ImageProcessing
                 ImageUtilities.DrawRectanglesOnImage(ref largeImageMarked, templateRectangles, DrawColor);
                 var templateRoiAreaRect = sourceRoiDefinition.GetLocalInternalDefinition();
                 var largeImageTemplateGrid = IncreaseImageSizeWBlackBackground(largeImageMarked, templateRoiAreaRect, source.Size);
+                largeImageMarked.Dispose();
                 return new ProcessFiducialAngledResult(candidateSourceInfo, unrotatedResultOffset, 0, false)
                 {
                     Image = largeImageTemplateGrid,
@@ -84,8 +85,8 @@ namespace GALMEZA.Vision.ImageProcessing
             }
 
             // Evaluate Source rotations.
-            var sourceRoiPreprocessedImage = GetRoiOffsetedPreprocessedImage(processModel, templateRoiDefinition, null, DataOutsideRoiCondition.FILL_BLACK, Source, unrotatedResultOffset);
-            ContourBlobCountProcessor.LocateBlobsThroughContours(sourceRoiPreprocessedImage, parameters, out var sourceRectangles, true);
+            using var sourceRoiPreprocessedImage = GetRoiOffsetedPreprocessedImage(processModel, templateRoiDefinition, null, DataOutsideRoiCondition.FILL_BLACK, Source, unrotatedResultOffset);
+            ContourBlobCountProcessor.LocateBlobsThroughContours(sourceRoiPreprocessedImage, parameters, out var sourceRectangles, true).Dispose();
             if (sourceRectangles.Count == 0)
             {
                 return new ProcessFiducialAngledResult(candidateSourceInfo, unrotatedResultOffset, 0, false)
@@ -129,7 +130,7 @@ namespace GALMEZA.Vision.ImageProcessing
             }
 
             // Rotated match.
-            var imageRotated = GALMEZAImaging.ImageRotation(Source, rotation);
+            using var imageRotated = GALMEZAImaging.ImageRotation(Source, rotation);
             var rotatedSourceRoiImage = GetRoiOffsetedPreprocessedImage(ProcessModel, sourceRoiDefinition, null, DataOutsideRoiCondition.FILL_BLACK, imageRotated);
             var rotatedTemplateResult = GetTemplateMatchResult(rotatedSourceRoiImage, parameters, template, out var rotatedTemplateObj, "rotated");
             var rotatedTemplateRegisterSet = visionObjectSet.Register(rotatedTemplateObj, sourceRoiDefinition);

@@ -56,7 +56,7 @@ public static class ProcessMethodUtilities
         if (newMethod == null)
         {
             Log.Error("Process Method Type '{Type}' was not found in DB", newProcessType);
-            return;
+            throw new InvalidOperationException($"Process Method Type '{newProcessType}' was not found in DB");
         }
 
         // Load the new method parameters
